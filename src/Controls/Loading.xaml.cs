@@ -3,15 +3,16 @@ using Xamarin.Forms.Xaml;
 
 namespace ALTALIX.Controls
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
-	public partial class Loading : StackLayout
-	{
-		/// <summary>
-		/// Markup defines an empty StackLayout; the page adds it last so it overlays content.
-		/// </summary>
-		public Loading()
-		{
-			InitializeComponent();
-		}
-	}
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Loading : StackLayout
+    {
+        /// <summary>
+        /// Busy overlay whose visibility, spinner and text bind to IsBusy and LoadingText on the
+        /// BindingContext.
+        /// </summary>
+        public Loading()
+        {
+            InitializeComponent();
+        }
+    }
 }

@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 
-using ALTALIX.Controllers;
-using ALTALIX.Modules;
 
 namespace ALTALIX.Models
 {

@@ -8,8 +8,6 @@ using Newtonsoft.Json;
 using Xamarin.Essentials;
 
 using SQLite;
-using ALTALIX.Controllers;
-using ALTALIX.Modules;
 
 namespace ALTALIX.Models
 {

@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using FreshMvvm;
 using ALTALIX.Helpers;
 using ALTALIX.Exceptions;
-using ALTALIX.Enums;
 using ALTALIX.Models;
 
 namespace ALTALIX.Views.Bags

@@ -1,5 +1,4 @@
 using FreshMvvm;
-using ALTALIX.ViewModels;
 using Syncfusion.ListView.XForms;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using ALTALIX.Exceptions;
 using ALTALIX.Helpers;
-using ALTALIX.Views.Order;
 using ALTALIX.Models;
 
 namespace ALTALIX.Views.Loading

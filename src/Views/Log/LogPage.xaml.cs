@@ -1,7 +1,6 @@
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static ALTALIX.Helpers.AppStringDefinitions.AppUtilities;
 using ALTALIX.Models;
 
 namespace ALTALIX.Views.Log

@@ -1,10 +1,9 @@
 using ALTALIX.Helpers;
-using ALTALIX.Helpers.TabViewDefiner;
+using Tab = ALTALIX.Helpers.TabViewDefiner.Tab;
 using ALTALIX.Views.Orders;
 using ALTALIX.Views.Samples;
 using ALTALIX.Views.Settings;
 using ALTALIX.Views.Stocktake;
-using ALTALIX.Views.UserLogin;
 using ALTALIX.Views.Validation;
 using System;
 using System.Collections.Generic;

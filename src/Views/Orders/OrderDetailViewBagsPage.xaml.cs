@@ -1,4 +1,3 @@
-using ALTALIX.Views.County;
 using Xamarin.Forms;
 
 namespace ALTALIX.Views.Orders

@@ -1,4 +1,3 @@
-using ALTALIX.ViewModels.Orders;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

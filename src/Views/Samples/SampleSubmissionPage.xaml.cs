@@ -1,5 +1,4 @@
 using ALTALIX.Models;
-using ALTALIX.ViewModels;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

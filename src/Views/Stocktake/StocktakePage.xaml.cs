@@ -1,6 +1,5 @@
 using System;
 using FreshMvvm;
-using ALTALIX.Infrastructure;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ALTALIX.Models;

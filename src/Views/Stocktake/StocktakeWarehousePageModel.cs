@@ -7,11 +7,9 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using static ALTALIX.Enums;
 using ALTALIX.Models;
 using ALTALIX.Exceptions;
 
-using Syncfusion.SfListView.XForms;
 
 namespace ALTALIX.Views.Stocktake
 {

@@ -1,4 +1,3 @@
-using ALTALIX.Data;
 using ALTALIX.Exceptions;
 using ALTALIX.Models;
 using System;
@@ -146,7 +145,7 @@ namespace ALTALIX.Views.Trucks
                             // A new trailer is linked to the truck resolved above, which is never
                             // null at this point. An existing trailer is returned as stored and is
                             // not relinked.
-                            this.SelectedTrailer = Trailer.Insert(scConnection: connection, strPlateNo: this.TrailerPlateNo, intTruckID: this.SelectedTruck.TruckID);
+                            this.SelectedTrailer = Trailer.Insert(scConnection: connection, strPlateNo: this.TrailerPlateNo, gTruckID: this.SelectedTruck.TruckID);
                             if (this.SelectedTrailer == null)
                             { throw new AlertException("Unable to insert Plate No!"); }
                         }
