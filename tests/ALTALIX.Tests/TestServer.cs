@@ -1,0 +1,45 @@
+using System;
+using System.Data.SqlClient;
+using System.IO;
+using SqlServerStandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ALTALIX.Tests
+{
+    /// <summary>A SQL Server stand-in in this process, on a fresh data file with the schema and the test rows.</summary>
+    public sealed class TestServer : IDisposable
+    {
+        public const string Database = "WMS", Login = "wms", Password = "secret";
+
+        private readonly string m_strDataFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sqlite");
+
+        public TestServer()
+        {
+            string strRoot = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..");
+            Server = TdsServer.Start(Database, Login, Password, m_strDataFile,
+                Path.Combine(strRoot, "src", "Database", "Schema.sql"), Path.Combine(AppContext.BaseDirectory, "Data", "TestData.sql"));
+        }
+
+        public TdsServer Server { get; }
+
+        public string ServerName => "localhost," + Server.Port;
+
+        public string ConnectionString(string strPassword = Password) =>
+            new SqlConnectionStringBuilder { DataSource = ServerName, InitialCatalog = Database, UserID = Login, Password = strPassword }.ConnectionString;
+
+        public SqlConnection Open()
+        {
+            var connection = new SqlConnection(ConnectionString());
+            connection.Open();
+            return connection;
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            File.Delete(m_strDataFile);
+        }
+    }
+}
