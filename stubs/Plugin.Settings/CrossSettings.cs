@@ -22,7 +22,7 @@ namespace Plugin.Settings
     public static class CrossSettings
     {
         private static readonly Lazy<ISettings> ms_lazySettings = new Lazy<ISettings>(() => new FileSettings(
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Settings.json")));
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Settings.json")));
 
         public static ISettings Current => ms_lazySettings.Value;
     }
