@@ -39,6 +39,7 @@ namespace Phone
                 MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) =>
                 {
                     lock (m_lstAlerts) m_lstAlerts.Add(args);
+                    AlertArrived?.Invoke();
                 });
                 return 0;
             });
@@ -54,6 +55,12 @@ namespace Phone
         public bool HasQuit { get; private set; }
 
         public Action Quit { get; set; }
+
+        /// <summary>Called on the UI thread when an alert comes to the screen.</summary>
+        public Action AlertArrived { get; set; }
+
+        /// <summary>When the first app of this process started (its timed update check runs 5 seconds later).</summary>
+        public DateTime FirstStart { get; private set; }
 
         /// <summary>The alert on screen, or null.</summary>
         public AlertArguments Alert
@@ -77,6 +84,7 @@ namespace Phone
             HasQuit = false;
             lock (m_lstAlerts) m_lstAlerts.Clear();
             m_pShown = null;
+            if (FirstStart == default) FirstStart = DateTime.Now;
             App = Ui.Invoke<Application>(() => strExtra == null ? new ALTALIX.App() : new ALTALIX.App(strExtra));
             Ui.Invoke(() => { Sync(); return 0; });
             Settle();

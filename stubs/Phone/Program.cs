@@ -2,13 +2,18 @@
 // one command a line ("help" lists them). An argument is the encrypted launch setting.
 using Phone;
 
+bool blnActing = true;
 var handheld = new Handheld { Quit = () => Environment.Exit(0) };
+// An alert the app raises by itself (the timed update check) is shown when it comes.
+handheld.AlertArrived = () => { if (!blnActing) Console.Write(handheld.Screen()); };
 handheld.Start(args.Length > 0 ? args[0] : null);
 Console.Write(handheld.Screen());
+blnActing = false;
 
 string strLine;
 while ((strLine = Console.ReadLine()) != null)
 {
+    blnActing = true;
     List<string> words = Commands.Split(strLine);
     if (words.Count > 0 && words[0] == "quit") break;
     try
@@ -21,4 +26,5 @@ while ((strLine = Console.ReadLine()) != null)
         Console.WriteLine("? " + ex.Message);
     }
     Console.Write(handheld.Screen());
+    blnActing = false;
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Phone;
+using UpdateServerStandIn;
 
 namespace ALTALIX.Tests
 {
@@ -10,12 +11,19 @@ namespace ALTALIX.Tests
         private static readonly Lazy<Handheld> ms_lazyHandheld = new Lazy<Handheld>(() =>
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "altalix-tests-" + Guid.NewGuid()));
-            // The app's update check goes through this proxy; nothing listens there unless a test starts the update server.
-            Environment.SetEnvironmentVariable("http_proxy", "http://localhost:9");
+            // The app's update requests reach the update server stand-in through the proxy setting.
+            Directory.CreateDirectory(PackageFolder);
+            Updates = new UpdateServer(0, PackageFolder);
+            Environment.SetEnvironmentVariable("http_proxy", "http://localhost:" + Updates.Port);
             return new Handheld();
         });
 
         public static Handheld Handheld => ms_lazyHandheld.Value;
+
+        /// <summary>The update server's package folder; empty but while a test puts a package there.</summary>
+        public static string PackageFolder { get; } = Path.Combine(Path.GetTempPath(), "altalix-packages-" + Guid.NewGuid());
+
+        public static UpdateServer Updates { get; private set; }
 
         /// <summary>Fills Database Settings with the server's values and saves them.</summary>
         public static void SaveDatabaseSettings(Handheld handheld, TestServer server, string strPassword = TestServer.Password)
