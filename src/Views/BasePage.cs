@@ -51,8 +51,7 @@ namespace ALTALIX.Views
                 Icon = strToolbarIcon,
                 Order = ToolbarItemOrder.Secondary,
             };
-            // CloseAppCommand is declared on the page model but never assigned there, so this item
-            // has no command unless a derived model supplies one.
+            // CloseAppCommand closes the app.
             optionCloseApp.SetBinding(MenuItem.CommandProperty, "CloseAppCommand");
             this.ToolbarItems.Add(optionCloseApp);
         }

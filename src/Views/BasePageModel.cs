@@ -36,6 +36,7 @@ namespace ALTALIX.Views
             SettingCommand = new Command(Setting);
             DatabaseSettingCommand = new Command(DatabaseSetting);
             LogOutCommand = new Command(LogOut);
+            CloseAppCommand = new Command(CloseApp);
 
             // Each page model opens its own async connection to the same database path.
             SQLiteDatabase = new SQLiteAsyncConnection(AppSettings.SQLiteConnection, true);
@@ -200,6 +201,10 @@ namespace ALTALIX.Views
         }
 
         public Command CloseAppCommand { get; }
+        private void CloseApp()
+        {
+            Xamarin.Forms.Application.Current.Quit();
+        }
 
         public Command LogOutCommand { get; }
         private async void LogOut()

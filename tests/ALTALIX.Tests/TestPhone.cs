@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Phone;
 using UpdateServerStandIn;
 
@@ -24,6 +25,36 @@ namespace ALTALIX.Tests
         public static string PackageFolder { get; } = Path.Combine(Path.GetTempPath(), "altalix-packages-" + Guid.NewGuid());
 
         public static UpdateServer Updates { get; private set; }
+
+        /// <summary>Points the app at the server, downloads its data and logs in as operator 1.</summary>
+        public static Handheld SignIn(TestServer server)
+        {
+            Handheld handheld = Handheld;
+            handheld.Start();
+            SaveDatabaseSettings(handheld, server);
+            handheld.Answer("OK");
+            handheld.Up();
+            Download(handheld);
+            handheld.Tap("Close");
+            handheld.Type("Code", "1");
+            handheld.Type("Password", "pass");
+            handheld.Tap("Login");
+            return handheld;
+        }
+
+        /// <summary>Opens Download Data from the menu and waits until it has finished.</summary>
+        public static string Download(Handheld handheld)
+        {
+            handheld.Menu("Download Data");
+            return WaitForDownload(handheld);
+        }
+
+        /// <summary>Waits until Download Data shows its final status.</summary>
+        public static string WaitForDownload(Handheld handheld)
+        {
+            handheld.WaitUntil(() => new[] { "Download Data Completed!", "Download Data Error!", "Error. Please try again!" }.Any(handheld.Screen().Contains));
+            return handheld.Screen();
+        }
 
         /// <summary>Fills Database Settings with the server's values and saves them.</summary>
         public static void SaveDatabaseSettings(Handheld handheld, TestServer server, string strPassword = TestServer.Password)

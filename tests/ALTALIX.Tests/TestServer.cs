@@ -15,16 +15,16 @@ namespace ALTALIX.Tests
 
         private readonly string m_strDataFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sqlite");
 
-        public TestServer()
+        public TestServer(int intPort = 0)
         {
             string strRoot = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..");
-            Server = TdsServer.Start(Database, Login, Password, m_strDataFile,
-                Path.Combine(strRoot, "src", "Database", "Schema.sql"), Path.Combine(AppContext.BaseDirectory, "Data", "TestData.sql"));
+            Server = new TdsServer(intPort, Database, Login, Password, new SqlEngine(m_strDataFile, new[] {
+                Path.Combine(strRoot, "src", "Database", "Schema.sql"), Path.Combine(AppContext.BaseDirectory, "Data", "TestData.sql") }));
         }
 
         public TdsServer Server { get; }
 
-        public string ServerName => "localhost," + Server.Port;
+        public string ServerName => Server.Port == 1433 ? "localhost" : "localhost," + Server.Port;
 
         public string ConnectionString(string strPassword = Password) =>
             new SqlConnectionStringBuilder { DataSource = ServerName, InitialCatalog = Database, UserID = Login, Password = strPassword }.ConnectionString;
@@ -34,6 +34,15 @@ namespace ALTALIX.Tests
             var connection = new SqlConnection(ConnectionString());
             connection.Open();
             return connection;
+        }
+
+        /// <summary>Runs a statement on the server, as its administrator would.</summary>
+        public void Execute(string strSql, params SqlParameter[] parameters)
+        {
+            using SqlConnection connection = Open();
+            using var command = new SqlCommand(strSql, connection);
+            command.Parameters.AddRange(parameters);
+            command.ExecuteNonQuery();
         }
 
         public void Dispose()

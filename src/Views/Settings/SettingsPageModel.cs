@@ -28,9 +28,8 @@ namespace ALTALIX.Views.Settings
         {
             get
             {
-                // The page label already shows "Version:", so the text reads "Version: Version:
-                // 1.2".
-                return "Version: " + AppVersion;
+                // The page label already shows "Version:".
+                return AppVersion;
             }
         }
 
