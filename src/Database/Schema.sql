@@ -7,6 +7,8 @@ CREATE TABLE [Status] (
     [StatusDescription] nvarchar(100) NOT NULL
 );
 
+-- Sample Submission sets submitted samples to the state described 'Submitted'; order picking
+-- and Stocktake's Update use the status described 'Complete'.
 CREATE TABLE [SampleState] (
     [SampleStateID] uniqueidentifier NOT NULL PRIMARY KEY DEFAULT (NEWID()),
     [SampleStateDescription] nvarchar(100) NOT NULL

@@ -81,6 +81,9 @@ namespace Phone
         /// <summary>Starts the app as the launcher does: new App(), or new App(extra) with an encrypted launch setting.</summary>
         public void Start(string strExtra = null)
         {
+            // A running app closes first: its page leaves the screen, as when the activity stops.
+            Ui.Invoke(() => { m_pShown?.SendDisappearing(); return 0; });
+            Settle();
             HasQuit = false;
             lock (m_lstAlerts) m_lstAlerts.Clear();
             m_pShown = null;
@@ -131,18 +134,23 @@ namespace Phone
             return page;
         }
 
-        /// <summary>Waits until the app has settled: no UI work, no async work of its own but what waits on an alert, for a moment.</summary>
+        /// <summary>
+        /// Waits until the app has settled: no UI work for a moment, and no async work of its own
+        /// under way but what waits on an alert (or none for 3 seconds, for work that waits on nothing the user does).
+        /// </summary>
         public void Settle(int intTimeoutMs = 20000)
         {
             DateTime dtEnd = DateTime.Now.AddMilliseconds(intTimeoutMs);
-            DateTime dtQuietSince = DateTime.Now;
+            DateTime dtQuietSince = DateTime.Now, dtIdleSince = DateTime.Now;
             while (DateTime.Now < dtEnd)
             {
-                if (!Ui.IsIdle(Alert != null || HasQuit))
+                DateTime dtNow = DateTime.Now;
+                if (!Ui.IsIdle(true)) dtIdleSince = dtNow;
+                if (!Ui.IsIdle(Alert != null || HasQuit || (dtNow - dtIdleSince).TotalMilliseconds >= 3000))
                 {
-                    dtQuietSince = DateTime.Now;
+                    dtQuietSince = dtNow;
                 }
-                else if ((DateTime.Now - dtQuietSince).TotalMilliseconds >= 150)
+                else if ((dtNow - dtQuietSince).TotalMilliseconds >= 150)
                 {
                     return;
                 }

@@ -19,6 +19,11 @@ namespace ALTALIX.Views.Samples
     /// </summary>
     public class SampleSubmissionPageModel: BasePageModel
     {
+        /// <summary>
+        /// The SampleStateDescription of the state given to submitted samples.
+        /// </summary>
+        private const string SUBMITTED_STATE = "Submitted";
+
         private ALTALIX.Hardware.BarcodeScanner m_bsBarcodeScanner = null;
 
         private ObservableCollection<Sample> m_ocSamples = new ObservableCollection<Sample>();
@@ -112,7 +117,8 @@ namespace ALTALIX.Views.Samples
 
         /// <summary>
         /// Init brackets base initialisation with the loading screen; ScreenFinished sits in
-        /// finally so the screen is always dismissed.
+        /// finally so the screen is always dismissed. It loads the state that Submit gives the
+        /// samples from the local SampleState table.
         /// </summary>
         public override async void Init(object initData)
         {
@@ -122,6 +128,11 @@ namespace ALTALIX.Views.Samples
 
             try
             {
+                this.m_ssProcessState = await SampleState.GetSampleState(SQLiteDatabase, SUBMITTED_STATE);
+            }
+            catch (Exception ex)
+            {
+                await base.ManageExceptions(ex, "Initial form load failed!");
             }
             finally
             {
@@ -208,6 +219,19 @@ namespace ALTALIX.Views.Samples
 
                         try
                         {
+                            if (this.m_ssProcessState == null)
+                            {
+                                throw new AlertException("Submitted sample state is not found!");
+                            }
+
+                            foreach (Sample sSample in this.Samples)
+                            {
+                                Sample.UpdateState(cnn, sSample.SampleGuid, this.m_ssProcessState.SampleStateID);
+                            }
+
+                            this.Samples.Clear();
+                            this.SampleCount = this.Samples.Count;
+                            await CoreMethods.DisplayAlert("Submit", "Samples have been submitted!", "Ok");
                         }
                         finally
                         {
