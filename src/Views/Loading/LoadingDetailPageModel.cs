@@ -213,9 +213,11 @@ namespace ALTALIX.Views.Loading
 						Bag.Load(scConnection, bBag.BagID, SelectedTruck.TruckID, SelectedTrailer.TrailerID, SelectedLoadingDetail.LoadingDetailID);
 					}
 
-					// The returned detail replaces the selected one so the shown quantity reflects
-					// the database count after this bag.
-					SelectedLoadingDetail = LoadingDetail.IncrementQty(scConnection, SelectedLoadingDetail.LoadingDetailID);
+					// The returned detail replaces the selected one, in the list too, so the shown
+					// quantity reflects the database count after this bag.
+					LoadingDetail ldLoaded = LoadingDetail.IncrementQty(scConnection, SelectedLoadingDetail.LoadingDetailID);
+					LoadingDetails[LoadingDetails.IndexOf(SelectedLoadingDetail)] = ldLoaded;
+					SelectedLoadingDetail = ldLoaded;
 
 					StatusMessage = "Last Scanned Bag ID (" + bBag.BagID + ")";
 				}

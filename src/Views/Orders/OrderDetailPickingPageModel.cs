@@ -157,7 +157,7 @@ namespace ALTALIX.Views.Orders {
 				CoreMethods.DisplayAlert("Alert", "Order has been complete!", "Ok");
 				// Both the alert and the page pop are started without being awaited, so the page
 				// can close while the alert is still showing.
-				CoreMethods.PopPageModel(true, true);
+				CoreMethods.PopPageModel(false, true);
 			}
 
 			return blnOrderComplete;

@@ -140,7 +140,8 @@ namespace ALTALIX.Views.Trucks
 
                         this.SelectedTrailer = Trailer.GetTrailer(scConnection: connection, strPlateNo: this.TrailerPlateNo);
 
-                        if (this.SelectedTrailer == null)
+                        // GetTrailer answers an empty trailer, not null, for an unknown plate.
+                        if (this.SelectedTrailer == null || this.SelectedTrailer.TrailerID == Guid.Empty)
                         {
                             // A new trailer is linked to the truck resolved above, which is never
                             // null at this point. An existing trailer is returned as stored and is
