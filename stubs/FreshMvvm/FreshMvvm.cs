@@ -131,7 +131,7 @@ namespace FreshMvvm
             Page page = FreshPageModelResolver.ResolvePageModel<T>(initData);
             if (modal)
             {
-                return m_pPage.Navigation.PushModalAsync(new FreshNavigationContainer(page, Guid.NewGuid().ToString()), animate);
+                return m_pPage.Navigation.PushModalAsync(new NavigationPage(page), animate);
             }
             return m_pPage.Navigation.PushAsync(page, animate);
         }
