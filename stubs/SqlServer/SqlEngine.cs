@@ -154,7 +154,6 @@ namespace SqlServerStandIn
             if (reader.FieldCount > 0)
             {
                 bool blnFirst = true;
-                result.Columns = new List<ResultColumn>();
                 while (reader.Read())
                 {
                     if (blnFirst)
