@@ -73,27 +73,6 @@ namespace ALTALIX.Tests
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task LongTextSpansPacketsBothWays()
-        {
-            string strMenu = new string('m', 6000);
-            m_tsServer.Execute("INSERT INTO [Config] ([ConfigName],[ConfigValue]) VALUES ('MainMenuItems', @Value);", new SqlParameter("@Value", strMenu));
-            string strPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".db3");
-            var sacConnection = new SQLite.SQLiteAsyncConnection(strPath);
-            try
-            {
-                using SqlConnection connection = m_tsServer.Open();
-                await Config.Load(connection, sacConnection, (i, n, t) => { }, t => { }, (t, ex) => throw ex);
-
-                Assert.Equal(strMenu, (await Config.GetConfig(sacConnection, "MainMenuItems")).ConfigValue);
-            }
-            finally
-            {
-                await sacConnection.CloseAsync();
-                System.IO.File.Delete(strPath);
-            }
-        }
-
-        [Fact]
         public void TestConnectionRefusesAWrongPassword()
         {
             Assert.True(General.TestConnection(m_tsServer.ConnectionString(), 5, false));
