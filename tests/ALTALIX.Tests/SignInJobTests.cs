@@ -52,11 +52,7 @@ namespace ALTALIX.Tests
         {
             using var server = new TestServer();
             server.Execute("DROP TABLE [Customer];");
-            Handheld handheld = TestPhone.Handheld;
-            handheld.Start();
-            TestPhone.SaveDatabaseSettings(handheld, server);
-            handheld.Answer("OK");
-            handheld.Up();
+            Handheld handheld = TestPhone.Connect(server);
 
             string strScreen = TestPhone.Download(handheld);
             Assert.Contains("Download Data Completed!", strScreen);
@@ -122,9 +118,7 @@ namespace ALTALIX.Tests
             handheld.Type("(e.g. Android Scanner)", "Dock 4");
             handheld.Toggle("#swtIsZebraScanner");
             handheld.Start();
-            handheld.Type("Code", "1");
-            handheld.Type("Password", "pass");
-            handheld.Tap("Login");
+            TestPhone.LogIn(handheld);
             handheld.Menu("Settings");
             strScreen = handheld.Screen();
             Assert.Contains("Dock 4", strScreen);
@@ -137,10 +131,7 @@ namespace ALTALIX.Tests
         {
             using var server = new TestServer();
             server.Execute("INSERT INTO [Config] ([ConfigName],[ConfigValue]) VALUES ('MainMenuItems','not a menu');");
-            Handheld handheld = TestPhone.Handheld;
-            handheld.Start();
-            TestPhone.SaveDatabaseSettings(handheld, server);
-            handheld.Answer("OK");
+            Handheld handheld = TestPhone.Connect(server);
             handheld.Menu("Download Data");
             Assert.True(handheld.WaitUntil(() => handheld.Alert != null));
             Assert.Equal("Error", handheld.Alert.Title);

@@ -29,17 +29,30 @@ namespace ALTALIX.Tests
         /// <summary>Points the app at the server, downloads its data and logs in as operator 1.</summary>
         public static Handheld SignIn(TestServer server)
         {
+            Handheld handheld = Connect(server);
+            Download(handheld);
+            handheld.Tap("Close");
+            LogIn(handheld);
+            return handheld;
+        }
+
+        /// <summary>Starts the app and saves Database Settings for the server, back on the Login page.</summary>
+        public static Handheld Connect(TestServer server)
+        {
             Handheld handheld = Handheld;
             handheld.Start();
             SaveDatabaseSettings(handheld, server);
             handheld.Answer("OK");
             handheld.Up();
-            Download(handheld);
-            handheld.Tap("Close");
+            return handheld;
+        }
+
+        /// <summary>Logs in from the Login page as operator 1.</summary>
+        public static void LogIn(Handheld handheld)
+        {
             handheld.Type("Code", "1");
             handheld.Type("Password", "pass");
             handheld.Tap("Login");
-            return handheld;
         }
 
         /// <summary>Opens Download Data from the menu and waits until it has finished.</summary>
