@@ -175,7 +175,7 @@ FROM [Loading] l
 INNER JOIN [Employee] e ON e.[EmployeeID] = l.[EmployeeID]
 LEFT JOIN [LoadingDetail] ld ON ld.[LoadingID] = l.[LoadingGuid]
 LEFT JOIN [Order] o ON o.[OrderGuid] = l.[OrderID]
-WHERE o.OrderID = @OrderID 
+WHERE l.[OrderID] = @OrderID 
 ORDER BY l.LoadingDate DESC;";
 
             dtLoad = General.GetDataTable(scConnection, strQuery,

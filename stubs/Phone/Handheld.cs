@@ -89,6 +89,7 @@ namespace Phone
             m_pShown = null;
             if (FirstStart == default) FirstStart = DateTime.Now;
             App = Ui.Invoke<Application>(() => strExtra == null ? new ALTALIX.App() : new ALTALIX.App(strExtra));
+            App.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(Application.MainPage)) DropModalPages(); };
             Ui.Invoke(() => { Sync(); return 0; });
             Settle();
         }
@@ -96,6 +97,13 @@ namespace Phone
         #endregion
 
         #region Renderer
+
+        /// <summary>A new MainPage gets a new platform, which starts with no modal pages: the old ones leave the screen.</summary>
+        private void DropModalPages()
+        {
+            INavigation navigation = Current.MainPage.Navigation;
+            while (navigation.ModalStack.Count > 0) _ = navigation.PopModalAsync(false);
+        }
 
         /// <summary>Marks the pages on screen platform-enabled; the page that comes to the screen appears, the one it covers disappears.</summary>
         private void Sync()
@@ -399,6 +407,7 @@ namespace Phone
         public void Swipe(string strList, int intRow, int intButton) => Act(() =>
         {
             SfListView listView = Find<SfListView>(strList);
+            if (!listView.AllowSwiping) throw new InvalidOperationException("The rows of list " + strList + " cannot be swiped");
             object item = Row(listView, intRow);
             listView.Swipe(item);
             View swipeView = Template(listView, listView.RightSwipeTemplate, item);

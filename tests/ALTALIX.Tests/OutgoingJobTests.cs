@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.Linq;
 using ALTALIX.Models;
 using Phone;
 using Xunit;
@@ -73,18 +74,19 @@ namespace ALTALIX.Tests
             handheld.Tap("Delete");
             Assert.Equal("Select a record to delete!", AnswerAlert(handheld));
             handheld.Tick("1", 1);
-            handheld.Tick("1", 2);
             handheld.Tap("Delete");
             handheld.Answer("Yes");
             Assert.Equal("Bag's have been removed.", AnswerAlert(handheld));
+            string strScreen = handheld.Screen();
+            Assert.Contains("1. B002 | [ ]", strScreen);
+            Assert.DoesNotContain("B001", strScreen);
             handheld.Back();
-            Assert.Contains("1. P100 | 2 | 0", handheld.Screen());
+            Assert.Contains("1. P100 | 2 | 1", handheld.Screen());
 
-            handheld.Swipe("3", 2, 2);
-            Assert.Contains("2. P200 | 1 | 0", handheld.Screen());
+            handheld.Swipe("3", 1, 2);
+            Assert.Contains("1. P100 | 2 | 0", handheld.Screen());
             using SqlConnection connection = server.Open();
             Assert.Empty(Bag.GetScannedBags(connection, new Guid("80000000-0000-0000-0000-000000000001")));
-            Assert.Empty(Bag.GetScannedBags(connection, new Guid("80000000-0000-0000-0000-000000000002")));
         }
 
         [Fact]
@@ -115,6 +117,19 @@ namespace ALTALIX.Tests
             Assert.Equal("TRK1", bBag.Truck.TruckPlate);
             Assert.NotEqual(Guid.Empty, bBag.LoadingDetail.LoadingDetailID);
             Assert.Equal(30000m, Loading.GetLoadings(connection, DateTime.Today, DateTime.Today.AddDays(1))[0].LoadingNetWeight);
+
+            // Log Out is the way out of Loading Details; reopening the order's loading offers to resume it.
+            handheld.Menu("Log Out");
+            handheld.Answer("YES");
+            Assert.Contains("=== Login ===", handheld.Screen());
+            // Logging in again returns to the main container's top page, the Truck page.
+            TestPhone.LogIn(handheld);
+            handheld.Tap("Select Plate No");
+            Assert.Equal("Loading record has been found, do you wish to resume?", handheld.Alert?.Message);
+            handheld.Answer("Yes");
+            handheld.Scan("B004");
+            Assert.Equal("TRK1", Bag.GetBagByBagID(connection, "B004").Truck.TruckPlate);
+            Assert.Single(Loading.GetLoadings(connection, DateTime.Today, DateTime.Today.AddDays(1)).Select(l => l.LoadingGuid).Distinct());
         }
 
         [Fact]

@@ -92,7 +92,13 @@ namespace ALTALIX.Views.Orders
                     {
                         // The quantity is lowered in memory before this call.
                         if (Bag.UnPick(oConn, SelectedOrderDetail, scannedBags) > 0)
+                        {
+                            // The freed bags leave the list, so a second Delete cannot count them again.
+                            foreach (Bag bBag in ScannedBags.Where(bBag => bBag.IsTicked).ToList())
+                                ScannedBags.Remove(bBag);
+
                             await CoreMethods.DisplayAlert("Delete", "Bag's have been removed.", "Ok");
+                        }
                     }
                     finally
                     {
