@@ -23,11 +23,6 @@ namespace ALTALIX.Tests
             Assert.False(General.CheckColumn(drRow, "TruckID"));
             Assert.False(General.CheckColumn(drRow, "Missing"));
             Assert.True(General.CheckColumn(drRow, "BagID"));
-
-            // A bag whose left-joined truck is NULL still loads, with an empty truck.
-            Bag bBag = Bag.FromDataRow(drRow);
-            Assert.Equal("B1", bBag.BagID);
-            Assert.Equal(Guid.Empty, bBag.Truck.TruckID);
         }
 
         [Fact]

@@ -63,7 +63,9 @@ namespace ALTALIX.Tests
             Assert.Contains("->Customer\r\nFailed: ", strScreen);
             Assert.Equal(JsonConvert.SerializeObject(TabViewDefiner.DefaultMainMenu()), JsonConvert.SerializeObject(AppSettings.MainMenuItems));
 
+            // The Login page reads the licensed company when it is built: the next start shows it.
             handheld.Tap("Close");
+            handheld.Start();
             Assert.Contains("Acme Grain Ltd", handheld.Screen());
         }
 

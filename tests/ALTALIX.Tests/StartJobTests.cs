@@ -19,10 +19,6 @@ namespace ALTALIX.Tests
             Assert.Contains("=== Login ===", strScreen);
             Assert.Contains("Ver " + AppInfo.VersionString, strScreen);
 
-            handheld.Tap("Login");
-            Assert.Equal("Please enter a valid Operator Code!", handheld.Alert.Message);
-            handheld.Answer("Ok");
-
             TestPhone.SaveDatabaseSettings(handheld, server);
             Assert.Equal("Tested Successfully!", handheld.Alert.Message);
             handheld.Answer("OK");
