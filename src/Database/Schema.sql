@@ -75,8 +75,7 @@ CREATE TABLE [Order] (
     [OrderedQty] decimal(18,2) NOT NULL DEFAULT 0,
     [DispatchedQty] decimal(18,2) NOT NULL DEFAULT 0,
     [DispatchedWeight] decimal(18,2) NOT NULL DEFAULT 0,
-    [StatusID] uniqueidentifier NULL,
-    [CustomerID] uniqueidentifier NULL
+    [StatusID] uniqueidentifier NULL
 );
 
 CREATE TABLE [OrderDetail] (

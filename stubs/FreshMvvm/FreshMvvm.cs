@@ -23,8 +23,6 @@ namespace FreshMvvm
 
         public IPageModelCoreMethods CoreMethods { get; set; }
 
-        public Page CurrentPage { get; set; }
-
         protected void RaisePropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
@@ -42,7 +40,6 @@ namespace FreshMvvm
 
         internal void WirePage(Page page)
         {
-            CurrentPage = page;
             page.Appearing += (s, e) => ViewIsAppearing(s, e);
             page.Disappearing += (s, e) => ViewIsDisappearing(s, e);
         }
@@ -175,11 +172,8 @@ namespace FreshMvvm
     {
         private static readonly Dictionary<string, FreshNavigationContainer> ms_dicContainers = new Dictionary<string, FreshNavigationContainer>();
 
-        public string NavigationServiceName { get; }
-
         public FreshNavigationContainer(Page page, string navigationServiceName) : base(page)
         {
-            NavigationServiceName = navigationServiceName;
             ms_dicContainers[navigationServiceName] = this;
         }
 

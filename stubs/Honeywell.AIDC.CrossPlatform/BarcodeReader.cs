@@ -30,12 +30,10 @@ namespace Honeywell.AIDC.CrossPlatform
 
         public BarcodeReader(string readerName, object context)
         {
-            ReaderName = readerName;
         }
 
         public event EventHandler<BarcodeDataArgs> BarcodeDataReady;
 
-        public string ReaderName { get; }
         public bool IsReaderOpened { get; private set; }
         public Keys SettingKeys { get; } = new Keys();
         public Values SettingValues { get; } = new Values();
@@ -102,7 +100,7 @@ namespace Honeywell.AIDC.CrossPlatform
 
         public class Result
         {
-            public enum Codes { SUCCESS, READER_ALREADY_OPENED, FAILED }
+            public enum Codes { SUCCESS, READER_ALREADY_OPENED }
 
             internal static Result Success => new Result(Codes.SUCCESS, "");
 

@@ -49,8 +49,6 @@ namespace Phone
 
         public ZebraScanner Zebra { get; }
 
-        public Application App { get; private set; }
-
         /// <summary>Set once the app has called Application.Quit.</summary>
         public bool HasQuit { get; private set; }
 
@@ -88,8 +86,8 @@ namespace Phone
             lock (m_lstAlerts) m_lstAlerts.Clear();
             m_pShown = null;
             if (FirstStart == default) FirstStart = DateTime.Now;
-            App = Ui.Invoke<Application>(() => strExtra == null ? new ALTALIX.App() : new ALTALIX.App(strExtra));
-            App.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(Application.MainPage)) DropModalPages(); };
+            Application app = Ui.Invoke<Application>(() => strExtra == null ? new ALTALIX.App() : new ALTALIX.App(strExtra));
+            app.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(Application.MainPage)) DropModalPages(); };
             Ui.Invoke(() => { Sync(); return 0; });
             Settle();
         }

@@ -226,7 +226,6 @@ namespace SqlServerStandIn
                 Guid gValue => gValue.ToString().ToUpperInvariant(),
                 DateTime dtValue => dtValue.ToString(DateFormat, CultureInfo.InvariantCulture),
                 decimal decValue => (double)decValue,
-                bool blnValue => blnValue ? 1L : 0L,
                 _ => oValue,
             };
         }
@@ -234,8 +233,7 @@ namespace SqlServerStandIn
         /// <summary>Rewrites one T-SQL statement into SQLite's dialect.</summary>
         public static string Translate(string strStatement)
         {
-            string strSql = Regex.Replace(strStatement, @"(?<![\w'])N'", "'");
-            strSql = Regex.Replace(strSql, @"\bCURRENT_TIMESTAMP\b", "GETDATE()", RegexOptions.IgnoreCase);
+            string strSql = Regex.Replace(strStatement, @"\bCURRENT_TIMESTAMP\b", "GETDATE()", RegexOptions.IgnoreCase);
 
             if (Regex.IsMatch(strSql, @"^\s*CREATE\s+TABLE\b", RegexOptions.IgnoreCase))
             {

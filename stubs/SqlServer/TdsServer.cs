@@ -13,7 +13,7 @@ namespace SqlServerStandIn
     public sealed class TdsServer : IDisposable
     {
         private const int PacketSize = 4096;
-        private const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttention = 0x20;
+        private const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10;
         private static readonly byte[] ms_abytCollation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
         private static readonly DateTime ms_dtBase = new DateTime(1900, 1, 1);
 
@@ -36,12 +36,6 @@ namespace SqlServerStandIn
 
         /// <summary>The loopback port it listens on (a free one when started with port 0).</summary>
         public int Port { get; }
-
-        /// <summary>Starts a server in this process on a free loopback port.</summary>
-        public static TdsServer Start(string strDatabase, string strLogin, string strPassword, string strDataFile, params string[] scripts)
-        {
-            return new TdsServer(0, strDatabase, strLogin, strPassword, new SqlEngine(strDataFile, scripts));
-        }
 
         public void Dispose()
         {
@@ -91,9 +85,6 @@ namespace SqlServerStandIn
                                 await WriteMessage(stream, writer.ToArray());
                                 if (!blnLoggedIn) return;
                                 continue;
-                            case 0x06:
-                                writer.Done(0xFD, DoneAttention, 0, 0);
-                                break;
                             case 0x01 when blnLoggedIn:
                                 Batch(Encoding.Unicode.GetString(abytPayload, SkipHeaders(abytPayload), abytPayload.Length - SkipHeaders(abytPayload)), new Dictionary<string, object>(), writer, false);
                                 break;
@@ -343,18 +334,12 @@ namespace SqlServerStandIn
                         byte n = Byte();
                         return n switch { 0 => null, 1 => (long)Byte(), 2 => (long)(short)UInt16(), 4 => (long)(int)UInt32(), _ => (long)UInt64() };
                     }
-                    case 0x68: // BITN
-                    {
-                        Byte();
-                        return Byte() == 0 ? null : Byte() != 0;
-                    }
                     case 0x24: // GUIDN
                     {
                         Byte();
                         byte n = Byte();
                         return n == 0 ? null : new Guid(Bytes(16));
                     }
-                    case 0x6A: // DECIMALN
                     case 0x6C: // NUMERICN
                     {
                         Byte();
@@ -377,35 +362,24 @@ namespace SqlServerStandIn
                         uint uintTicks = UInt32();
                         return ms_dtBase.AddDays(intDays).AddMilliseconds(Math.Round(uintTicks * 10.0 / 3.0));
                     }
-                    case 0x6D: // FLTN
-                    {
-                        Byte();
-                        byte n = Byte();
-                        return n switch { 0 => null, 4 => (double)BitConverter.ToSingle(Bytes(4)), _ => BitConverter.ToDouble(Bytes(8)) };
-                    }
                     case 0xE7: // NVARCHAR
-                    case 0xEF: // NCHAR
-                    case 0xA7: // VARCHAR
-                    case 0xAF: // CHAR
                     {
                         ushort usMax = UInt16();
                         Skip(5);
-                        Encoding encoding = bytType == 0xE7 || bytType == 0xEF ? Encoding.Unicode : Encoding.Latin1;
                         if (usMax == 0xFFFF)
                         {
                             byte[] plp = Plp();
-                            return plp == null ? null : encoding.GetString(plp);
+                            return plp == null ? null : Encoding.Unicode.GetString(plp);
                         }
                         ushort n = UInt16();
-                        return n == 0xFFFF ? null : encoding.GetString(Bytes(n));
+                        return n == 0xFFFF ? null : Encoding.Unicode.GetString(Bytes(n));
                     }
-                    case 0x63: // NTEXT
-                    case 0x23: // TEXT
+                    case 0x63: // NTEXT: how SqlClient sends a parameter list over 4000 characters
                     {
                         UInt32();
                         Skip(5);
                         uint n = UInt32();
-                        return n == 0xFFFFFFFF ? null : (bytType == 0x63 ? Encoding.Unicode : Encoding.Latin1).GetString(Bytes((int)n));
+                        return n == 0xFFFFFFFF ? null : Encoding.Unicode.GetString(Bytes((int)n));
                     }
                     default:
                         throw new NotSupportedException("Parameter type 0x" + bytType.ToString("X2") + " is not supported.");
