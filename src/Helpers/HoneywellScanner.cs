@@ -57,10 +57,10 @@ namespace ALTALIX.Helpers
                     openResult.Code == BarcodeReader.Result.Codes.READER_ALREADY_OPENED)
                 {
                     // Read symbologies from settings and enable ones we want to work with
-                    SetScannerAndSymbologySettings();
+                    await SetScannerAndSymbologySettings();
 
-                    // Symbology setup runs as async void and is not awaited, so this event can
-                    // fire before the settings are applied.
+                    // Fires only once the symbology settings are applied; a rejected setting
+                    // throws to the caller instead.
                     if (OnReaderOpened != null) { OnReaderOpened(); }
                 }
                 else
@@ -200,7 +200,7 @@ namespace ALTALIX.Helpers
         /// <summary>
         /// Example of setting symbologies in adapter.
         /// </summary>
-        private async void SetScannerAndSymbologySettings()
+        private async Task SetScannerAndSymbologySettings()
         {
             try
             {
@@ -232,8 +232,7 @@ namespace ALTALIX.Helpers
             }
             catch (Exception ex)
             {
-                // Thrown from async void, this is not returned to the caller and goes to the
-                // synchronization context instead.
+                // Awaited by OpenBarcodeReader, so this reaches its caller.
                 throw new Exception("Symbology settings failed. Message:" + ex.Message, ex.InnerException);
             }            
         }
@@ -248,10 +247,10 @@ namespace ALTALIX.Helpers
         {
             if (!disposedValue)
             {
-                // Only the selected reader is disposed; other cached readers stay alive.
-                if (mSelectedReader != null)
+                // Every cached reader is disposed, not only the selected one.
+                foreach (BarcodeReader brReader in mBarcodeReaders.Values)
                 {
-                    mSelectedReader.Dispose();
+                    brReader.Dispose();
                 }
 
                 disposedValue = true;

@@ -350,7 +350,8 @@ namespace ALTALIX.Updating
                                 DownloadProgress?.Invoke(this,
                                     new DownloadProgressEventArgs(intReceivedBytes, intTotalBytes));
                                 await Task.Yield();
-                                break;
+                                // A stream that ends short of the declared length is a failed download.
+                                throw new EndOfStreamException("The update download ended after " + intReceivedBytes + " of " + intTotalBytes + " bytes.");
                             }
 
                             // Count the new received bytes
