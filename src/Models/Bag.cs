@@ -259,6 +259,7 @@ namespace ALTALIX.Models
             if (CheckColumn(drRow, "BagGuid")) { bBag.BagGuid = Guid.Parse(drRow["BagGuid"].ToString()); }
             if (CheckColumn(drRow, "BagID")) { bBag.BagID = drRow["BagID"].ToString(); }
             if (CheckColumn(drRow, "ProductCode")) { bBag.ProductCode = drRow["ProductCode"].ToString(); }
+            if (CheckColumn(drRow, "ProductDescription")) { bBag.ProductDescription = drRow["ProductDescription"].ToString(); }
             // Goes through ToString, so a DBNull weight becomes an empty string and fails to
             // convert.
             if (CheckColumn(drRow, "BagWeight")) { bBag.BagWeight = Convert.ToDecimal(drRow["BagWeight"].ToString()); }
@@ -284,6 +285,7 @@ namespace ALTALIX.Models
             if (CheckColumn(drRow, "BagGuid")) { bBag.BagGuid = Guid.Parse(drRow["BagGuid"].ToString()); }
             if (CheckColumn(drRow, "BagID")) { bBag.BagID = drRow["BagID"].ToString(); }
             if (CheckColumn(drRow, "ProductCode")) { bBag.ProductCode = drRow["ProductCode"].ToString(); }
+            if (CheckColumn(drRow, "ProductDescription")) { bBag.ProductDescription = drRow["ProductDescription"].ToString(); }
             if (CheckColumn(drRow, "BagWeight")) { bBag.BagWeight = Convert.ToDecimal(drRow["BagWeight"].ToString()); }
 
             bBag.Sample = ALTALIX.Models.Sample.FromDataReader(drRow);

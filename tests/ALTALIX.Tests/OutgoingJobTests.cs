@@ -48,6 +48,12 @@ namespace ALTALIX.Tests
             Assert.Equal("Bag Already scanned, Scan Aborted and not processed, please scan a new bag.", AnswerAlert(handheld));
             handheld.Scan("B300");
             Assert.Equal("Product Code (P300) not found in order.", AnswerAlert(handheld));
+            // A pick the server refuses leaves the line's count as the server has it.
+            server.Execute("CREATE UNIQUE INDEX [OneBagALine] ON [Bag] ([OrderDetailID]);");
+            handheld.Scan("B002");
+            Assert.Equal("Processing barcode has failed!", AnswerAlert(handheld));
+            Assert.Contains("1. P100 | 2 | 1", handheld.Screen());
+            server.Execute("DROP INDEX [OneBagALine];");
             handheld.Search("Search Bag", "B002");
             handheld.Tap("Pick Bag");
             Assert.Contains("1. P100 | 2 | 2", handheld.Screen());
@@ -73,6 +79,16 @@ namespace ALTALIX.Tests
             Assert.Contains("2. B002 | [ ]", handheld.Screen());
             handheld.Tap("Delete");
             Assert.Equal("Select a record to delete!", AnswerAlert(handheld));
+            handheld.Tick("1", 1);
+            // A delete the server refuses leaves the picked count as it was.
+            server.Execute("ALTER TABLE [OrderDetail] RENAME TO [OrderDetailAway];");
+            handheld.Tap("Delete");
+            handheld.Answer("Yes");
+            Assert.Equal("Failed to delete selected records!", AnswerAlert(handheld));
+            server.Execute("ALTER TABLE [OrderDetailAway] RENAME TO [OrderDetail];");
+            handheld.Back();
+            Assert.Contains("1. P100 | 2 | 2", handheld.Screen());
+            handheld.Swipe("3", 1, 1);
             handheld.Tick("1", 1);
             handheld.Tap("Delete");
             handheld.Answer("Yes");

@@ -22,6 +22,7 @@ namespace ALTALIX.Tests
             Bag bBag = Bag.GetBagByBagID(connection, "b002");
             Assert.Equal("B002", bBag.BagID);
             Assert.Equal(480m, bBag.BagWeight);
+            Assert.Equal("Wheat", bBag.ProductDescription);
             Assert.Equal("Main A1 R1", bBag.Location.Destination);
             Assert.Equal(Guid.Empty, bBag.Truck.TruckID);
             Assert.Equal(Guid.Empty, bBag.OrderDetail.OrderDetailID);

@@ -127,11 +127,9 @@ namespace ALTALIX.Views.Orders {
 			if (SelectedOrderDetail.PickedQty >= SelectedOrderDetail.OrderedQty) throw new Exception("Total Product QTY already picked, Scan Aborted and not processed, please scan other products.");
 			if (OrderDetail.CheckBagScanned(scConnection, strBagID, SelectedOrderDetail.OrderDetailID)) throw new AlertException("Bag Already scanned, Scan Aborted and not processed, please scan a new bag.");
 
-			// The in-memory count is raised before the database write, and the new value is passed
-			// to Pick. If Pick throws or reports fewer than one affected row, the line keeps the
-			// raised count and shows one more than was stored.
+			// The raised count is passed to Pick and kept in memory only once Pick has stored it.
+			if (OrderDetail.Pick(scConnection, strBagID, SelectedOrderDetail.OrderDetailID, SelectedOrderDetail.PickedQty + 1) < 1) throw new AlertException("Unable to pick order detail!");
 			SelectedOrderDetail.PickedQty += 1;
-			if (OrderDetail.Pick(scConnection, strBagID, SelectedOrderDetail.OrderDetailID, SelectedOrderDetail.PickedQty) < 1) throw new AlertException("Unable to pick order detail!");
 			
 			StatusMessage = $"Last Scanned Bag ID ({SelectedBag.BagID})";
 			CheckOrderComplete(scConnection);

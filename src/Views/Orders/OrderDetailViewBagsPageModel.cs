@@ -77,7 +77,8 @@ namespace ALTALIX.Views.Orders
 
                 if (await CoreMethods.DisplayAlert("Delete", "Are you sure you wish to delete selected bags?", "Yes", "No"))
                 {
-                    // Remove from Picked Qty
+                    // Remove from Picked Qty; the old quantity comes back unless the server takes the new one.
+                    decimal decPickedQty = SelectedOrderDetail.PickedQty;
                     SelectedOrderDetail.PickedQty -= scannedBags.Count;
 
                     // Picked quantity is floored at zero, e.g. 2 picked minus 3 removed gives -1,
@@ -86,13 +87,14 @@ namespace ALTALIX.Views.Orders
                         SelectedOrderDetail.PickedQty = 0;
                     
                     using var oConn = new SqlConnection(AppSettings.SQLConnectionString);
-                    await oConn.OpenAsync();
 
                     try
                     {
+                        await oConn.OpenAsync();
                         // The quantity is lowered in memory before this call.
                         if (Bag.UnPick(oConn, SelectedOrderDetail, scannedBags) > 0)
                         {
+                            decPickedQty = SelectedOrderDetail.PickedQty;
                             // The freed bags leave the list, so a second Delete cannot count them again.
                             foreach (Bag bBag in ScannedBags.Where(bBag => bBag.IsTicked).ToList())
                                 ScannedBags.Remove(bBag);
@@ -102,6 +104,7 @@ namespace ALTALIX.Views.Orders
                     }
                     finally
                     {
+                        SelectedOrderDetail.PickedQty = decPickedQty;
                         oConn.Close();
                     }
                 }
