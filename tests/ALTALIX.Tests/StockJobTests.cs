@@ -54,7 +54,8 @@ namespace ALTALIX.Tests
             Assert.Equal("Bag Request sent!", handheld.Alert.Message);
             handheld.Answer("Ok");
             using SqlConnection connection = server.Open();
-            Assert.Equal(3, new SqlCommand("SELECT [BagRequestQty] FROM [BagRequest]", connection).ExecuteScalar());
+            // The request goes to the location the pickers show, not the one the bag was scanned at.
+            Assert.Equal(3, new SqlCommand("SELECT [BagRequestQty] FROM [BagRequest] WHERE [LocationID] = '40000000-0000-0000-0000-000000000004'", connection).ExecuteScalar());
         }
 
         [Fact]

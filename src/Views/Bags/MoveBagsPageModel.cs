@@ -50,7 +50,7 @@ namespace ALTALIX.Views.Bags
             UpdateCommand = new Command(Update, new System.Func<bool>(() => { return m_blnUpdateCommandCanExecute; }));
             // Typed searches go straight to ProcessBag; only scanned codes pass through the
             // connection test in ProcessBarcode.
-            SearchCommand = new Command<string>(ProcessBag);
+            SearchCommand = new Command<string>(async strBagID => await ProcessBag(strBagID));
         }
 
         /// <summary>
@@ -239,9 +239,8 @@ namespace ALTALIX.Views.Bags
                     throw new AlertException("Server could not be reached – Check Wi-Fi Connectivity, and Server Availability.");
                 }
 
-                // ProcessBag is async void and not awaited, so ScreenFinished below can run before
-                // the lookup ends; ProcessBag shows and clears its own loading screen.
-                ProcessBag(strBarcode);
+                // Awaited, so ScreenFinished below runs once the lookup ends.
+                await ProcessBag(strBarcode);
             }
             catch (Exception ex)
             {
@@ -275,7 +274,7 @@ namespace ALTALIX.Views.Bags
         /// The lookup is limited to the selected warehouse, so a bag stored in another warehouse
         /// reports as not found.
         /// </summary>
-        private async void ProcessBag(string strBagID)
+        private async Task ProcessBag(string strBagID)
         {
             ScreenLoading("Loading...");
 

@@ -176,7 +176,7 @@ namespace ALTALIX.Views.Stocktake
             // Each CanExecute reads a flag, so the button state only changes after
             // ChangeCanExecute is called.
             UpdateCommand = new Command(Update, () => m_blnUpdateCommandCanExecute);
-            SearchCommand = new Command<string>(ProcessBag);
+            SearchCommand = new Command<string>(async strBagID => await ProcessBag(strBagID));
             RequestBagIDCommand = new Command(RequestBagID, () => m_blnRequestBagIDCommandCanExecute);
         }
 
@@ -259,10 +259,9 @@ namespace ALTALIX.Views.Stocktake
                 }
                 else
                 {
-                    // ProcessBag is async void and is not awaited, so this finally block can run
-                    // before the lookup ends. ProcessBag does its own loading screen and error
-                    // handling.
-                    ProcessBag(strBarcode);
+                    // Awaited, so the loading screen stays until the lookup ends. ProcessBag does
+                    // its own error handling.
+                    await ProcessBag(strBarcode);
                 }
             }
             catch (Exception exc)
@@ -388,7 +387,7 @@ namespace ALTALIX.Views.Stocktake
             }
         }
 
-        private async void ProcessBag(string strBagID)
+        private async Task ProcessBag(string strBagID)
         {
             ScreenLoading("Loading...");
 
@@ -448,19 +447,19 @@ namespace ALTALIX.Views.Stocktake
                 {
                     await sqlConnection.OpenAsync();
 
-                    // m_lSelectedLocation is set only by SetLocation, from the default location or
-                    // a scanned bag. Changing the aisle and row pickers does not change it, so the
-                    // request goes to that location and not necessarily to the picked one.
+                    // The request goes to the location the aisle and row pickers show; with no row
+                    // picked there is none.
+                    m_lSelectedLocation = m_lstLocations.FirstOrDefault(l => l.AisleNumber == SelectedAisle?.Value && l.RowNumber == SelectedRow?.Value);
                     if (m_lSelectedLocation == null)
                     {
                         throw new AlertException("Location not selected!");
                     }
                     else
                     {
-                        // Only negative quantities are forced to 1. A zero quantity is passed on
-                        // unchanged, e.g. "0" sends 0 and "-3" sends 1.
+                        // Zero, negative and unreadable quantities are forced to 1, e.g. "0" and
+                        // "-3" both send 1.
                         int intQty = Converters.ConvertToInteger(BagQty);
-                        if (intQty < 0)
+                        if (intQty < 1)
                         {
                             intQty = 1;
                         }
