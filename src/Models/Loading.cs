@@ -146,7 +146,8 @@ WHERE l.[LoadingDate] BETWEEN @StartDate AND @EndDate;";
             dtLoad = General.GetDataTable(scConnection, strQuery,
                 new SqlParameter[] {
                     new SqlParameter { ParameterName = "@StartDate", Value = dtStartDate.Date },
-                    new SqlParameter { ParameterName = "@EndDate", Value = dtEndDate.Date }
+                    // The last moment of the end day that SQL datetime holds, so loads made later that day count.
+                    new SqlParameter { ParameterName = "@EndDate", Value = dtEndDate.Date.AddDays(1).AddMilliseconds(-3) }
                 });
 
             if (dtLoad.Rows.Count > 0)
@@ -245,7 +246,7 @@ VALUES (@LoadingID,@LoadingDate,@LoadingNote, @LoadingNetWeight, @LoadingTareWei
                 // Parameters are typed explicitly so that the declared SQL types, not type
                 // inference, decide how values are sent.
                 command.Parameters.Add("@LoadingDate", SqlDbType.DateTime).Value = dtDate;
-                command.Parameters.Add("@LoadingNote", SqlDbType.NVarChar).Value = strNote;
+                command.Parameters.Add("@LoadingNote", SqlDbType.NVarChar).Value = (object)strNote ?? DBNull.Value;
                 command.Parameters.Add("@LoadingNetWeight", SqlDbType.Decimal).Value = decWeight;
                 command.Parameters.Add("@LoadingTareWeight", SqlDbType.Decimal).Value = decTare;
                 command.Parameters.Add("@LoadDeliveredDate", SqlDbType.DateTime).Value = dtDeliveredDate;
@@ -279,7 +280,7 @@ VALUES (@LoadingID,@LoadingDate,@LoadingNote, @LoadingNetWeight, @LoadingTareWei
  [LoadingNetWeight] = @LoadingNetWeight, [LoadingTareWeight] = @LoadingTareWeight, [LoadDeliveredDate] = @LoadDeliveredDate
 WHERE [LoadingGuid] = @LoadingGuid;",
                 new SqlParameter[] {
-                    new SqlParameter { ParameterName = "@LoadingNote", Value = strNote },
+                    new SqlParameter { ParameterName = "@LoadingNote", Value = (object)strNote ?? DBNull.Value },
                     new SqlParameter { ParameterName = "@LoadingNetWeight", Value = decWeight },
                     new SqlParameter { ParameterName = "@LoadingTareWeight", Value = decTare },
                     new SqlParameter { ParameterName = "@LoadDeliveredDate", Value = dtDeliveredDate },

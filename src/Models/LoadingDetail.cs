@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -32,6 +33,26 @@ VALUES (@LoadingID, @ProductCode, (SELECT TOP(1) [OrderedQty] FROM [OrderDetail]
                 new SqlParameter("@LoadingID", gLoadingGuid), new SqlParameter("@OrderID", gOrderGuid), new SqlParameter("@ProductCode", strProductCode));
 
             return dtLine.Rows.Count > 0 ? FromDataRow(dtLine.Rows[0]) : null;
+        }
+
+        /// <summary>
+        /// Returns the lines of a loading.
+        /// </summary>
+        /// <param name="scConnection">The SQL database connection.</param>
+        /// <param name="gLoadingGuid">The loading.</param>
+        public static List<LoadingDetail> GetLoadingDetails(SqlConnection scConnection, Guid gLoadingGuid)
+        {
+            List<LoadingDetail> lstLines = new List<LoadingDetail>();
+
+            DataTable dtLines = GetDataTable(scConnection, "SELECT [LoadingDetailID], [ProductCode], [OrderedQty], [LoadedQty] FROM [LoadingDetail] WHERE [LoadingID] = @LoadingID;",
+                new SqlParameter("@LoadingID", gLoadingGuid));
+
+            foreach (DataRow drRow in dtLines.Rows)
+            {
+                lstLines.Add(FromDataRow(drRow));
+            }
+
+            return lstLines;
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace ALTALIX.Models
         /// </summary>
         /// <param name="scConnection">The SQL database connection.</param>
         /// <param name="dtStartDate">The first delivery date.</param>
-        /// <param name="dtEndDate">The last delivery date.</param>
+        /// <param name="dtEndDate">The last delivery day, up to its last moment.</param>
         public static List<Order> GetOrders(SqlConnection scConnection, DateTime dtStartDate, DateTime dtEndDate)
         {
             List<Order> lstOrders = new List<Order>();
@@ -39,7 +39,7 @@ WHERE o.OrderDeliveryDate BETWEEN @StartDate AND @EndDate;";
 
             DataTable dtOrders = GetDataTable(scConnection, strQuery,
                 new SqlParameter("@StartDate", SqlDbType.DateTime) { Value = dtStartDate },
-                new SqlParameter("@EndDate", SqlDbType.DateTime) { Value = dtEndDate });
+                new SqlParameter("@EndDate", SqlDbType.DateTime) { Value = dtEndDate.Date.AddDays(1).AddMilliseconds(-3) });
 
             foreach (DataRow drRow in dtOrders.Rows)
             {

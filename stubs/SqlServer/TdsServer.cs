@@ -181,10 +181,12 @@ namespace SqlServerStandIn
             reader.UInt16();
 
             var values = new List<(string, object)>();
+            string strNotSupplied = null;
             while (!reader.AtEnd)
             {
                 string strName = reader.BVarChar();
-                reader.Byte();
+                // The default-value status bit (0x02) marks a parameter sent without a value.
+                if ((reader.Byte() & 0x02) != 0) strNotSupplied ??= strName;
                 values.Add((strName, reader.TypedValue()));
             }
 
@@ -193,16 +195,17 @@ namespace SqlServerStandIn
             {
                 parameters[strName] = oValue;
             }
-            Batch((string)values[0].Item2, parameters, writer, true);
+            Batch((string)values[0].Item2, parameters, writer, true, strNotSupplied);
         }
 
-        private void Batch(string strSql, Dictionary<string, object> parameters, TokenWriter writer, bool blnProcedure)
+        private void Batch(string strSql, Dictionary<string, object> parameters, TokenWriter writer, bool blnProcedure, string strNotSupplied = null)
         {
             byte bytDone = blnProcedure ? (byte)0xFF : (byte)0xFD;
             List<StatementResult> results;
             string strError = null;
             try
             {
+                if (strNotSupplied != null) throw new SqlBatchException("The parameterized query expects the parameter '" + strNotSupplied + "', which was not supplied.", new List<StatementResult>());
                 results = m_seEngine.Execute(strSql, parameters);
             }
             catch (SqlBatchException ex)

@@ -36,6 +36,9 @@ namespace ALTALIX.Tests
             Handheld handheld = TestPhone.SignIn(server);
             handheld.Tap("Order Picking");
             Assert.DoesNotContain("ORD-OLD", handheld.Screen());
+            // A range ending today holds the orders due at any time today.
+            handheld.SetDate("#dpEndDate", DateTime.Today);
+            Assert.Contains("ORD-1", handheld.Screen());
             handheld.SetDate("#dpStartDate", new DateTime(2019, 12, 1));
             Assert.Contains("ORD-OLD", handheld.Screen());
             handheld.Search("Search Orders", "ORD-1");
@@ -144,6 +147,7 @@ namespace ALTALIX.Tests
             Assert.Equal("Loading record has been found, do you wish to resume?", handheld.Alert?.Message);
             handheld.Answer("Yes");
             handheld.Scan("B004");
+            Assert.Contains("P100 | 2 | 3", handheld.Screen());
             Assert.Equal("TRK1", Bag.GetBagByBagID(connection, "B004").Truck.TruckPlate);
             Assert.Single(Loading.GetLoadings(connection, DateTime.Today, DateTime.Today.AddDays(1)).Select(l => l.LoadingGuid).Distinct());
         }

@@ -33,13 +33,15 @@ namespace ALTALIX.Tests
         {
             using SqlConnection connection = m_tsServer.Open();
 
-            Loading lFirst = Loading.Insert(connection, DateTime.Now, "", 10.5m, 2m, DateTime.Now, Employee, OrderOne);
+            Loading lFirst = Loading.Insert(connection, DateTime.Now, null, 10.5m, 2m, DateTime.Now, Employee, OrderOne);
             Loading lSecond = Loading.Insert(connection, DateTime.Now, "note", 11m, 2m, DateTime.Now, Employee, OrderOne);
 
             Assert.Equal(0, lFirst.LoadingID);
             Assert.Equal(1, lSecond.LoadingID);
             Assert.NotEqual(Guid.Empty, lFirst.LoadingGuid);
             Assert.Equal(10.5m, Loading.GetLoading(connection, lFirst.LoadingGuid).LoadingNetWeight);
+            // A range ending today holds the loadings made at any time today.
+            Assert.Equal(2, Loading.GetLoadings(connection, DateTime.Today, DateTime.Today).Count);
         }
     }
 }

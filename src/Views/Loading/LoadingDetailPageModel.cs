@@ -173,6 +173,13 @@ namespace ALTALIX.Views.Loading
 
 					if (bBag == null) { throw new AlertException("BagID (" + strBagID + ") not Found – Check System Bag Data."); }
 
+					// Checked before the Loading and detail rows are written, so a scan with no
+					// trailer leaves nothing behind.
+					if (SelectedTrailer == null)
+					{
+						throw new AlertException("Trailer not selected!");
+					}
+
 					// The first scan creates the Loading with the current weights; later scans
 					// overwrite gross and tare on the same record and reload it, so the latest
 					// entered weights win.
@@ -202,16 +209,7 @@ namespace ALTALIX.Views.Loading
 						LoadingDetails.Insert(0, SelectedLoadingDetail);
 					}
 
-					// This check runs after the Loading and detail rows are written, so a scan
-					// with no trailer still leaves them behind and the bag is not loaded.
-					if (SelectedTrailer == null)
-					{
-						throw new AlertException("Trailer not selected!");
-					}
-					else
-					{
-						Bag.Load(scConnection, bBag.BagID, SelectedTruck.TruckID, SelectedTrailer.TrailerID, SelectedLoadingDetail.LoadingDetailID);
-					}
+					Bag.Load(scConnection, bBag.BagID, SelectedTruck.TruckID, SelectedTrailer.TrailerID, SelectedLoadingDetail.LoadingDetailID);
 
 					// The returned detail replaces the selected one, in the list too, so the shown
 					// quantity reflects the database count after this bag.
@@ -243,6 +241,8 @@ namespace ALTALIX.Views.Loading
 				if (bContinue == true)
 				{
 					SelectedLoading = lLoading;
+					// The loading's lines come with it, so its products keep their lines.
+					LoadingDetails = new System.Collections.ObjectModel.ObservableCollection<LoadingDetail>(LoadingDetail.GetLoadingDetails(scConnection, lLoading.LoadingGuid));
 				}
 			}
 		}

@@ -4,6 +4,7 @@ using Plugin.Settings;
 using Plugin.Settings.Abstractions;
 using System.Data.SqlClient;
 using System.Collections.ObjectModel;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using ALTALIX.Exceptions;
 using ALTALIX.Helpers;
@@ -79,13 +80,14 @@ namespace ALTALIX.Views.Loading
                 SearchCommand.ChangeCanExecute();
                 using (SqlConnection cnn = new SqlConnection(AppSettings.SQLConnectionString))
                 {
-                    cnn.Open();
+                    await cnn.OpenAsync();
                     try
                     {
                         // Replaces the whole collection instead of filling the old one, so bound
-                        // lists refresh once through the Loadings change notification.
-                        Loadings = new ObservableCollection<Models.Loading>(Models.Loading.GetLoadings
-                            (cnn, StartDate, EndDate));
+                        // lists refresh once through the Loadings change notification. The query
+                        // runs off the UI thread.
+                        Loadings = new ObservableCollection<Models.Loading>(await Task.Run(() => Models.Loading.GetLoadings
+                            (cnn, StartDate, EndDate)));
                     }
                     finally
                     {
