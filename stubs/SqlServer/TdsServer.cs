@@ -181,13 +181,14 @@ namespace SqlServerStandIn
             reader.UInt16();
 
             var values = new List<(string, object)>();
-            string strNotSupplied = null;
             while (!reader.AtEnd)
             {
                 string strName = reader.BVarChar();
-                // The default-value status bit (0x02) marks a parameter sent without a value.
-                if ((reader.Byte() & 0x02) != 0) strNotSupplied ??= strName;
-                values.Add((strName, reader.TypedValue()));
+                // The default-value status bit (0x02) marks a parameter sent without a value. It is
+                // left out, so a statement that uses it is refused, as SQL Server refuses it.
+                bool blnSupplied = (reader.Byte() & 0x02) == 0;
+                object oValue = reader.TypedValue();
+                if (blnSupplied) values.Add((strName, oValue));
             }
 
             var parameters = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -195,17 +196,16 @@ namespace SqlServerStandIn
             {
                 parameters[strName] = oValue;
             }
-            Batch((string)values[0].Item2, parameters, writer, true, strNotSupplied);
+            Batch((string)values[0].Item2, parameters, writer, true);
         }
 
-        private void Batch(string strSql, Dictionary<string, object> parameters, TokenWriter writer, bool blnProcedure, string strNotSupplied = null)
+        private void Batch(string strSql, Dictionary<string, object> parameters, TokenWriter writer, bool blnProcedure)
         {
             byte bytDone = blnProcedure ? (byte)0xFF : (byte)0xFD;
             List<StatementResult> results;
             string strError = null;
             try
             {
-                if (strNotSupplied != null) throw new SqlBatchException("The parameterized query expects the parameter '" + strNotSupplied + "', which was not supplied.", new List<StatementResult>());
                 results = m_seEngine.Execute(strSql, parameters);
             }
             catch (SqlBatchException ex)
