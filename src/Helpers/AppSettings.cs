@@ -58,7 +58,7 @@ namespace ALTALIX.Helpers
         /// <summary>
         /// Is Zebra Scanner.
         /// </summary>
-        private const bool IS__ZEBRA_SCANNER = true;
+        private const bool IS_ZEBRA_SCANNER = true;
         /// <summary>
         /// Main menu items.
         /// </summary>
@@ -173,7 +173,7 @@ namespace ALTALIX.Helpers
         public static bool IsZebraScanner
         {
             // Defaults to true when the setting has never been written.
-            get { return Settings.GetValueOrDefault("IsZebraScanner", IS__ZEBRA_SCANNER); }
+            get { return Settings.GetValueOrDefault("IsZebraScanner", IS_ZEBRA_SCANNER); }
             set { Settings.AddOrUpdateValue("IsZebraScanner", value); }
         }
 

@@ -39,8 +39,8 @@ namespace ALTALIX.Models
                 await RemoveAll(sacConnection);
                 for (int i = 0; i < intTotalRecords; i++)
                 {
-                    DataRow drCustomer = dtSampleStates.Rows[i];
-                    lstSampleStates.Add(FromDataRow(drCustomer));
+                    DataRow drSampleState = dtSampleStates.Rows[i];
+                    lstSampleStates.Add(FromDataRow(drSampleState));
                     upbProgress(i + 1, intTotalRecords, "SampleState");
                 }
             }
@@ -61,18 +61,18 @@ namespace ALTALIX.Models
         //create datatable for sample states
         public static DataTable GetSampleStatesTable(SqlConnection scConnection)
         {
-            DataTable dtCustomers = new DataTable("SampleState");
+            DataTable dtSampleStates = new DataTable("SampleState");
             
             String strSQL = "SELECT SampleStateID, SampleStateDescription FROM [SampleState];";
             using (SqlCommand sqcCommand = new SqlCommand(strSQL, scConnection))
             {
                 using (SqlDataAdapter sdaAdapter = new SqlDataAdapter(sqcCommand))
                 {
-                    sdaAdapter.Fill(dtCustomers);
+                    sdaAdapter.Fill(dtSampleStates);
                 }
             }
 
-            return dtCustomers;
+            return dtSampleStates;
         }
 
         //convert data row to object

@@ -39,8 +39,8 @@ namespace ALTALIX.Models
                 await RemoveAll(sacConnection);
                 for (int i = 0; i < intTotalRecords; i++)
                 {
-                    DataRow drCustomer = dtStatus.Rows[i];
-                    lstStatus.Add(FromDataRow(drCustomer));
+                    DataRow drStatus = dtStatus.Rows[i];
+                    lstStatus.Add(FromDataRow(drStatus));
                     upbProgress(i + 1, intTotalRecords, "Status");
                 }
             }
@@ -109,37 +109,37 @@ namespace ALTALIX.Models
         //convert data row to Status object
         public static Status FromDataRow(DataRow drRow)
         {
-            Status drTransaction = new Status();
+            Status sStatus = new Status();
 
             if (CheckColumn(drRow, "StatusID"))
             {
-                drTransaction.StatusID = Guid.Parse(drRow["StatusID"].ToString());
+                sStatus.StatusID = Guid.Parse(drRow["StatusID"].ToString());
             }
 
             if (CheckColumn(drRow, "StatusDescription"))
             {
-                drTransaction.StatusDescription = drRow["StatusDescription"].ToString();
+                sStatus.StatusDescription = drRow["StatusDescription"].ToString();
             }
 
-            return drTransaction;
+            return sStatus;
         }
 
         //convert data reader to status object
         public static Status FromDataReader(SqlDataReader sdrRow)
         {
-            Status drTransaction = new Status();
+            Status sStatus = new Status();
 
             if (CheckColumn(sdrRow, "StatusID"))
             {
-                drTransaction.StatusID = Guid.Parse(sdrRow["StatusID"].ToString());
+                sStatus.StatusID = Guid.Parse(sdrRow["StatusID"].ToString());
             }
 
             if (CheckColumn(sdrRow, "StatusDescription"))
             {
-                drTransaction.StatusDescription = sdrRow["StatusDescription"].ToString();
+                sStatus.StatusDescription = sdrRow["StatusDescription"].ToString();
             }
 
-            return drTransaction;
+            return sStatus;
         }
     }
 }

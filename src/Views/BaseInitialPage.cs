@@ -9,12 +9,12 @@ namespace ALTALIX.Views
             NavigationPage.SetHasNavigationBar(this, true);
             var strIcon = "Select64.png";
 
-            ToolbarItem downloadEXE = new ToolbarItem();
-            downloadEXE.Text = "Download Data";
-            downloadEXE.Icon = strIcon;
-            downloadEXE.Order = ToolbarItemOrder.Secondary;
-            downloadEXE.SetBinding(MenuItem.CommandProperty, "DownloadDataCommand");
-            ToolbarItems.Add(downloadEXE);
+            ToolbarItem downloadData = new ToolbarItem();
+            downloadData.Text = "Download Data";
+            downloadData.Icon = strIcon;
+            downloadData.Order = ToolbarItemOrder.Secondary;
+            downloadData.SetBinding(MenuItem.CommandProperty, "DownloadDataCommand");
+            ToolbarItems.Add(downloadData);
 
             ToolbarItem dbSetting = new ToolbarItem();
             dbSetting.Text = "Database Settings";

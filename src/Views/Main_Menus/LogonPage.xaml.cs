@@ -90,9 +90,9 @@ namespace ALTALIX.Views.Main_Menus
                 }
 
             }
-            catch (Exception execptions)
+            catch (Exception ex)
             {
-                await ManageExceptions(execptions, "Login has failed!");
+                await ManageExceptions(ex, "Login has failed!");
             }
             finally
             {

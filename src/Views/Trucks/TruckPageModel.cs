@@ -28,7 +28,7 @@ namespace ALTALIX.Views.Trucks
 
         private Boolean m_blnAddPlateNoCommandCanExecute = true;
         private Boolean m_blnSelectPlateNoCommandCanExecute = true;
-        #endregion Fileds
+        #endregion Fields
 
         #region Properties
         public ObservableCollection<Truck> Trucks
