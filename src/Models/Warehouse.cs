@@ -57,8 +57,7 @@ namespace ALTALIX.Models
                     // The server table is fully read before any local rows are written back.
                     DataRow drRow = dtWarehouse.Rows[intRowIndex];
 
-                    // The cast is a no-op since FromDataRow already returns Warehouse.
-                    lstWarehouses.Add(FromDataRow(drRow) as Warehouse);
+                    lstWarehouses.Add(FromDataRow(drRow));
 
                     // Progress bar.
                     upbProgress(intRowIndex + 1, intTotalRecords, "Warehouse");

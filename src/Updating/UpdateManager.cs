@@ -217,7 +217,7 @@ namespace ALTALIX.Updating
 
                     Device.BeginInvokeOnMainThread(() => m_butReturn.IsEnabled = true);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -229,7 +229,7 @@ namespace ALTALIX.Updating
 
             private void m_ucClient_DownloadProgress(object sender, UpdateClient.DownloadProgressEventArgs e)
             {
-                if (e.Total > 0) m_pbProgress.Progress = (double)e.Progress / (double)e.Total;
+                if (e.Total > 0) m_pbProgress.Progress = (double)e.Progress / e.Total;
             }
 
             protected override bool OnBackButtonPressed()
@@ -259,7 +259,7 @@ namespace ALTALIX.Updating
                         );
                     return Encoding.UTF8.GetString(abytRes) == "1";
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     return false;
                 }
@@ -270,7 +270,7 @@ namespace ALTALIX.Updating
                 {
                     return await ProcessHttpQueryWithProgress("UpdateDownload.ashx", new Param("package", strPackageName));
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     return null;
                 }

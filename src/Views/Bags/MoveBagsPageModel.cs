@@ -47,7 +47,7 @@ namespace ALTALIX.Views.Bags
         {
             // Update clears this flag while it runs, so a second tap cannot start a second write
             // for the same bag.
-            UpdateCommand = new Command(Update, new System.Func<bool>(() => { return m_blnUpdateCommandCanExecute; }));
+            UpdateCommand = new Command(Update, () => m_blnUpdateCommandCanExecute);
             // Typed searches go straight to ProcessBag; only scanned codes pass through the
             // connection test in ProcessBarcode.
             SearchCommand = new Command<string>(async strBagID => await ProcessBag(strBagID));
@@ -437,7 +437,7 @@ namespace ALTALIX.Views.Bags
         {
             if (m_bsBarcodeScanner == null) { m_bsBarcodeScanner = new ALTALIX.Hardware.BarcodeScanner(); }
 
-            m_bsBarcodeScanner.BarcodeScanned += new Helpers.BarcodeScannedEventHandler(m_bsBarcodeScanner_BarcodeScanned);
+            m_bsBarcodeScanner.BarcodeScanned += m_bsBarcodeScanner_BarcodeScanned;
 
             await m_bsBarcodeScanner.Open();
         }

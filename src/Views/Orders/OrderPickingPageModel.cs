@@ -162,7 +162,7 @@ namespace ALTALIX.Views.Orders
                 // Matching is case-sensitive and a substring test. A null search string, or an
                 // order with a null OrderID or Status, throws here and is reported through
                 // ManageExceptions, leaving the previous filtered list in place.
-                FilteredOrders = new ObservableCollection<Order>(Orders.Where(o => o.OrderID.Contains(strSearch) || o.Status.StatusDescription.ToString().Contains(strSearch)).ToList());
+                FilteredOrders = new ObservableCollection<Order>(Orders.Where(o => o.OrderID.Contains(strSearch) || o.Status.StatusDescription.Contains(strSearch)).ToList());
                 // A second collection is built so the list is always shown sorted by OrderID, in
                 // ordinal-or-culture string order rather than numeric order, so "10" sorts before
                 // "9".

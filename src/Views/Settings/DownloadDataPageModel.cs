@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using ALTALIX.Models;
 using ALTALIX.Helpers;
 using System.Threading.Tasks;
-using System.Data.SqlClient;
 
 namespace ALTALIX.Views.Settings
 {
