@@ -70,13 +70,13 @@ namespace ALTALIX
             Page logonPage = FreshPageModelResolver.ResolvePageModel<LogonPageModel>();
             Page mainPage = FreshPageModelResolver.ResolvePageModel<MainPageModel>();
 
-            FreshNavigationContainer navigationContainerLogin = new FreshNavigationContainer(logonPage, "LoginContainer");
+            FreshNavigationContainer navigationContainerLogin = new FreshNavigationContainer(logonPage, MyNavigationContainerNames.LoginContainer);
             // SetMainPage reads Current.Resources, so it must run after InitializeComponent has
             // loaded the App.xaml dictionary; a missing key here throws.
             navigationContainerLogin.BarTextColor = (Color)Current.Resources["NavigationBarTextColor"];
             navigationContainerLogin.BarBackgroundColor = (Color)Current.Resources["NavigationBarBackgroundColor"];
 
-            FreshNavigationContainer navigationContainerMain = new FreshNavigationContainer(mainPage, "MainContainer");
+            FreshNavigationContainer navigationContainerMain = new FreshNavigationContainer(mainPage, MyNavigationContainerNames.MainContainer);
             Current.MainPage = navigationContainerLogin;
         }
 

@@ -131,7 +131,7 @@ namespace ALTALIX.Views
         public async void AutoLogout(object sender, EventArgs e)
         {
             await CoreMethods.PopToRoot(true);
-            CoreMethods.SwitchOutRootNavigation("LoginContainer");
+            CoreMethods.SwitchOutRootNavigation(MyNavigationContainerNames.LoginContainer);
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace ALTALIX.Views
                 {
                     // Replaces the whole navigation root with the login container, so earlier
                     // pages cannot be returned to.
-                    this.CoreMethods.SwitchOutRootNavigation("LoginContainer");
+                    this.CoreMethods.SwitchOutRootNavigation(MyNavigationContainerNames.LoginContainer);
                 }
             }
             catch (Exception ex)

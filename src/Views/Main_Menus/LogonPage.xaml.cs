@@ -80,7 +80,7 @@ namespace ALTALIX.Views.Main_Menus
                         if (OperatorPassword == employee.EmployeePassword)
                         {
                             AppSettings.Employee = employee;
-                            CoreMethods.SwitchOutRootNavigation("MainContainer");
+                            CoreMethods.SwitchOutRootNavigation(MyNavigationContainerNames.MainContainer);
                         }
                         else
                         {
