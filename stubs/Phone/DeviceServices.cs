@@ -18,10 +18,9 @@ namespace Phone
 
         public void CloseScanner() => IsOpen = false;
 
-        public void Scan(string strBarcode)
-        {
+        /// <summary>The returned task ends once the scan has been handed to the app.</summary>
+        public Task Scan(string strBarcode) =>
             Task.Run(() => BarcodeScanned?.Invoke(this, new BarcodeScannedEventArgs(strBarcode, BarcodeSymbology.Code128)));
-        }
     }
 
     /// <summary>The package installer: the package name and version code come from this program's project file.</summary>

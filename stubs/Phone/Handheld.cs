@@ -463,9 +463,8 @@ namespace Phone
         /// <summary>A scan: to the Zebra scanner when the app opened it, else the Honeywell reader's trigger.</summary>
         public void Scan(string strBarcode)
         {
-            if (Zebra.IsOpen) Zebra.Scan(strBarcode);
+            if (Zebra.IsOpen) Zebra.Scan(strBarcode).Wait();
             else Honeywell.AIDC.CrossPlatform.BarcodeReader.PressTrigger(strBarcode);
-            Thread.Sleep(50);
             Settle();
         }
 
