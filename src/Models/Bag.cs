@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Runtime.CompilerServices;
 using SQLite;
 using ALTALIX.Exceptions;
-using ALTALIX.Models;
 
 namespace ALTALIX.Models
 {
@@ -264,12 +263,12 @@ namespace ALTALIX.Models
             // convert.
             if (CheckColumn(drRow, "BagWeight")) { bBag.BagWeight = Convert.ToDecimal(drRow["BagWeight"].ToString()); }
 
-            bBag.Sample = ALTALIX.Models.Sample.FromDataRow(drRow);
-            bBag.Location = ALTALIX.Models.Location.FromDataRow(drRow);
-            bBag.LoadingDetail = ALTALIX.Models.LoadingDetail.FromDataRow(drRow);
-            bBag.Truck = ALTALIX.Models.Truck.FromDataRow(drRow);
-            bBag.OrderDetail = ALTALIX.Models.OrderDetail.FromDataRow(drRow);
-            bBag.Status = ALTALIX.Models.Status.FromDataRow(drRow);
+            bBag.Sample = Sample.FromDataRow(drRow);
+            bBag.Location = Location.FromDataRow(drRow);
+            bBag.LoadingDetail = LoadingDetail.FromDataRow(drRow);
+            bBag.Truck = Truck.FromDataRow(drRow);
+            bBag.OrderDetail = OrderDetail.FromDataRow(drRow);
+            bBag.Status = Status.FromDataRow(drRow);
 
             return bBag;
         }
@@ -288,12 +287,12 @@ namespace ALTALIX.Models
             if (CheckColumn(drRow, "ProductDescription")) { bBag.ProductDescription = drRow["ProductDescription"].ToString(); }
             if (CheckColumn(drRow, "BagWeight")) { bBag.BagWeight = Convert.ToDecimal(drRow["BagWeight"].ToString()); }
 
-            bBag.Sample = ALTALIX.Models.Sample.FromDataReader(drRow);
-            bBag.Location = ALTALIX.Models.Location.FromDataReader(drRow);
-            bBag.LoadingDetail = ALTALIX.Models.LoadingDetail.FromDataReader(drRow);
-            bBag.Truck = ALTALIX.Models.Truck.FromDataReader(drRow);
-            bBag.OrderDetail = ALTALIX.Models.OrderDetail.FromDataReader(drRow);
-            bBag.Status = ALTALIX.Models.Status.FromDataReader(drRow);
+            bBag.Sample = Sample.FromDataReader(drRow);
+            bBag.Location = Location.FromDataReader(drRow);
+            bBag.LoadingDetail = LoadingDetail.FromDataReader(drRow);
+            bBag.Truck = Truck.FromDataReader(drRow);
+            bBag.OrderDetail = OrderDetail.FromDataReader(drRow);
+            bBag.Status = Status.FromDataReader(drRow);
 
             return bBag;
         }

@@ -69,9 +69,9 @@ namespace ALTALIX.Models
 
             // Employee and Order are filled from the same row, so their columns must be selected
             // alongside the loading columns.
-            eItem.Employee = ALTALIX.Models.Employee.FromDataRow(drRow);
+            eItem.Employee = Employee.FromDataRow(drRow);
 
-            eItem.Order = ALTALIX.Models.Order.FromDataRow(drRow);
+            eItem.Order = Order.FromDataRow(drRow);
 
             return eItem;
         }
@@ -118,9 +118,9 @@ namespace ALTALIX.Models
                 eItem.LoadDeliveredDate = Convert.ToDateTime(drRow["LoadDeliveredDate"].ToString());
             }
 
-            eItem.Employee = ALTALIX.Models.Employee.FromDataReader(drRow);
+            eItem.Employee = Employee.FromDataReader(drRow);
 
-            eItem.Order = ALTALIX.Models.Order.FromDataReader(drRow);
+            eItem.Order = Order.FromDataReader(drRow);
 
             return eItem;
         }

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using FreshMvvm;
 using ALTALIX.Helpers;
 using ALTALIX.Exceptions;
+using ALTALIX.Hardware;
 using ALTALIX.Models;
 
 namespace ALTALIX.Views.Bags
@@ -27,7 +29,7 @@ namespace ALTALIX.Views.Bags
 
         private List<Status> m_lstStatusList = new List<Status>();
 
-        private ALTALIX.Hardware.BarcodeScanner m_bsBarcodeScanner;
+        private BarcodeScanner m_bsBarcodeScanner;
 
         private Warehouse m_wSelectedWarehouse;
 
@@ -103,7 +105,7 @@ namespace ALTALIX.Views.Bags
         /// Scanner events may arrive off the UI thread; the bag is processed on the main thread
         /// because it sets bound properties.
         /// </summary>
-        void m_bsBarcodeScanner_BarcodeScanned(object sender, ALTALIX.Helpers.BarcodeScannedEventArgs e)
+        void m_bsBarcodeScanner_BarcodeScanned(object sender, BarcodeScannedEventArgs e)
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
@@ -226,7 +228,7 @@ namespace ALTALIX.Views.Bags
 
         #region Private Functions
 
-        private async Task ProcessBarcode(string strBarcode, ALTALIX.Hardware.BarcodeSymbology bsSymbology)
+        private async Task ProcessBarcode(string strBarcode, BarcodeSymbology bsSymbology)
         {
             this.ScreenLoading("Loading...");
 
@@ -280,7 +282,7 @@ namespace ALTALIX.Views.Bags
 
             try
             {
-                using (System.Data.SqlClient.SqlConnection scConnection = new System.Data.SqlClient.SqlConnection(AppSettings.SQLConnectionString))
+                using (SqlConnection scConnection = new SqlConnection(AppSettings.SQLConnectionString))
                 {
                     await scConnection.OpenAsync();
 
@@ -397,7 +399,7 @@ namespace ALTALIX.Views.Bags
                     throw new AlertException("Location not found!");
                 }
 
-                using (System.Data.SqlClient.SqlConnection scConnection = new System.Data.SqlClient.SqlConnection(AppSettings.SQLConnectionString))
+                using (SqlConnection scConnection = new SqlConnection(AppSettings.SQLConnectionString))
                 {
                     await scConnection.OpenAsync();
 
@@ -435,7 +437,7 @@ namespace ALTALIX.Views.Bags
         /// </summary>
         protected async override void ViewIsAppearing(object sender, EventArgs e)
         {
-            if (m_bsBarcodeScanner == null) { m_bsBarcodeScanner = new ALTALIX.Hardware.BarcodeScanner(); }
+            if (m_bsBarcodeScanner == null) { m_bsBarcodeScanner = new BarcodeScanner(); }
 
             m_bsBarcodeScanner.BarcodeScanned += m_bsBarcodeScanner_BarcodeScanned;
 

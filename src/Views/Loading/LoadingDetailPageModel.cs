@@ -3,6 +3,8 @@ using ALTALIX.Helpers;
 using ALTALIX.Hardware;
 using ALTALIX.Models;
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Threading.Tasks;
@@ -61,7 +63,7 @@ namespace ALTALIX.Views.Loading
 		}
 		private Trailer m_tSelectedTrailer;
 
-		public System.Collections.Generic.List<Trailer> Trailers
+		public List<Trailer> Trailers
 		{
 			get => m_lstTrailers;
 			set
@@ -70,9 +72,9 @@ namespace ALTALIX.Views.Loading
 				RaisePropertyChanged("Trailers");
 			}
 		}
-		private System.Collections.Generic.List<Trailer> m_lstTrailers = new System.Collections.Generic.List<Trailer>();
+		private List<Trailer> m_lstTrailers = new List<Trailer>();
 
-		public System.Collections.ObjectModel.ObservableCollection<ALTALIX.Models.LoadingDetail> LoadingDetails
+		public ObservableCollection<LoadingDetail> LoadingDetails
 		{
 			get => m_ocLoadingDetails;
 			set
@@ -81,7 +83,7 @@ namespace ALTALIX.Views.Loading
 				RaisePropertyChanged("LoadingDetails");
 			}
 		}
-		private System.Collections.ObjectModel.ObservableCollection<ALTALIX.Models.LoadingDetail> m_ocLoadingDetails = new System.Collections.ObjectModel.ObservableCollection<LoadingDetail>();
+		private ObservableCollection<LoadingDetail> m_ocLoadingDetails = new ObservableCollection<LoadingDetail>();
 
 		public LoadingDetail SelectedLoadingDetail
 		{
@@ -242,7 +244,7 @@ namespace ALTALIX.Views.Loading
 				{
 					SelectedLoading = lLoading;
 					// The loading's lines come with it, so its products keep their lines.
-					LoadingDetails = new System.Collections.ObjectModel.ObservableCollection<LoadingDetail>(LoadingDetail.GetLoadingDetails(scConnection, lLoading.LoadingGuid));
+					LoadingDetails = new ObservableCollection<LoadingDetail>(LoadingDetail.GetLoadingDetails(scConnection, lLoading.LoadingGuid));
 				}
 			}
 		}
@@ -283,7 +285,7 @@ namespace ALTALIX.Views.Loading
 						{
 							// Expects a dictionary holding an Order and a Truck; other shapes
 							// throw and are reported through ManageExceptions.
-							System.Collections.Generic.Dictionary<string, object> dicDictionary = (System.Collections.Generic.Dictionary<string, object>)initData;
+							Dictionary<string, object> dicDictionary = (Dictionary<string, object>)initData;
 
 							SelectedOrder = (Order)dicDictionary["Order"];
 							SelectedTruck = (Truck)dicDictionary["Truck"];

@@ -31,7 +31,7 @@ namespace ALTALIX.Views.Orders {
 		private Order m_oSelectedOrder;
 		private OrderDetail m_oSelectedOrderDetail;
 		private string m_strStatusMessage = string.Empty;
-		private List<ALTALIX.Models.Status> m_lstStatusList = new List<ALTALIX.Models.Status>();
+		private List<Status> m_lstStatusList = new List<Status>();
 		private Bag m_bSelectedBag;
 
 		private void m_bsBarcodeScanner_BarcodeScanned(object sender, BarcodeScannedEventArgs e) {

@@ -24,7 +24,7 @@ namespace ALTALIX.Views.Samples
         /// </summary>
         private const string SUBMITTED_STATE = "Submitted";
 
-        private ALTALIX.Hardware.BarcodeScanner m_bsBarcodeScanner = null;
+        private BarcodeScanner m_bsBarcodeScanner = null;
 
         private ObservableCollection<Sample> m_ocSamples = new ObservableCollection<Sample>();
 

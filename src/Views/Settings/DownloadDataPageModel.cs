@@ -125,8 +125,8 @@ namespace ALTALIX.Views.Settings
                         await Employee.Load(SQLConnection, SQLiteDatabase, UpdateProgressBar, UpdateResult, Error);
                         await Warehouse.Load(SQLConnection, SQLiteDatabase, UpdateProgressBar, UpdateResult, Error);
                         await Location.Load(SQLConnection, SQLiteDatabase, UpdateProgressBar, UpdateResult, Error);
-                        await ALTALIX.Models.Status.Load(SQLConnection, SQLiteDatabase, UpdateProgressBar, UpdateResult, Error);
-                        await ALTALIX.Models.SampleState.Load(SQLConnection, SQLiteDatabase, UpdateProgressBar, UpdateResult, Error);
+                        await Status.Load(SQLConnection, SQLiteDatabase, UpdateProgressBar, UpdateResult, Error);
+                        await SampleState.Load(SQLConnection, SQLiteDatabase, UpdateProgressBar, UpdateResult, Error);
                         await Customer.Load(SQLConnection, SQLiteDatabase, UpdateProgressBar, UpdateResult, Error);
                         await Task.Delay(100);
                         SyncStatus = "Download Data Completed!";
@@ -152,7 +152,7 @@ namespace ALTALIX.Views.Settings
         {
             try
             {
-                var oMainMenuItems = await ALTALIX.Models.Config.GetConfig(SQLiteDatabase, "MainMenuItems");
+                var oMainMenuItems = await Config.GetConfig(SQLiteDatabase, "MainMenuItems");
                 if (oMainMenuItems != null)
                 {
                     // A null result from deserialization is assigned as it stands; only a missing
@@ -164,7 +164,7 @@ namespace ALTALIX.Views.Settings
                     AppSettings.MainMenuItems = TabViewDefiner.DefaultMainMenu();
                 }
 
-                var oLicensedCompany = await ALTALIX.Models.Config.GetConfig(SQLiteDatabase, "LicensedCompany");
+                var oLicensedCompany = await Config.GetConfig(SQLiteDatabase, "LicensedCompany");
                 // When no LicensedCompany row exists, the previous value is left unchanged.
                 if (oLicensedCompany != null)
                 {
