@@ -26,7 +26,7 @@ namespace ALTALIX.Models
         public LoadingDetail LoadingDetail { get; set; }
         public Truck Truck { get; set; }
         public OrderDetail OrderDetail { get; set; }
-        public Models.Status Status { get; set; }
+        public Status Status { get; set; }
 
         #region View Generation Only Properties
         /// <summary>

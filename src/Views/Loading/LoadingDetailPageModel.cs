@@ -19,7 +19,7 @@ namespace ALTALIX.Views.Loading
 	/// </summary>
 	public class LoadingDetailPageModel : BasePageModel
 	{
-		public ALTALIX.Models.Loading SelectedLoading
+		public Models.Loading SelectedLoading
 		{
 			get => m_lSelectedLoading;
 			set
@@ -131,7 +131,7 @@ namespace ALTALIX.Views.Loading
 
 		private BarcodeScanner m_bsBarcodeScanner;
 
-		private void m_bsBarcodeScanner_BarcodeScanned(object sender, Helpers.BarcodeScannedEventArgs e)
+		private void m_bsBarcodeScanner_BarcodeScanned(object sender, BarcodeScannedEventArgs e)
 		{
 			// Scanner events can arrive off the UI thread; processing is marshalled to the main
 			// thread because it updates bound properties and shows alerts.

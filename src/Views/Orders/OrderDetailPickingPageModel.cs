@@ -143,7 +143,7 @@ namespace ALTALIX.Views.Orders {
 				// The status is found by its description matching "COMPLETE" in any case, taken
 				// from the list loaded in Init. If Init failed or the list lacks that entry,
 				// completion throws even though the last pick was already saved.
-				Models.Status sStatus = m_lstStatusList.FirstOrDefault(s => s.StatusDescription.ToUpper().Equals("COMPLETE"));
+				Status sStatus = m_lstStatusList.FirstOrDefault(s => s.StatusDescription.ToUpper().Equals("COMPLETE"));
 				if(sStatus == null) throw new AlertException("Complete status ID is not found!");
 
 				// The server status is written before the local order object is updated, so a
@@ -310,7 +310,7 @@ namespace ALTALIX.Views.Orders {
 							OrderDetails = new ObservableCollection<OrderDetail>(OrderDetail.GetOrderDetails(scConnection, SelectedOrder.OrderGuid));
 							// Statuses come from the local SQLite store, not the SQL server, even
 							// though this runs inside the server connection block.
-							m_lstStatusList = await Models.Status.GetStatus(SQLiteDatabase);
+							m_lstStatusList = await Status.GetStatus(SQLiteDatabase);
 						} finally {
 							scConnection.Close();
 						}

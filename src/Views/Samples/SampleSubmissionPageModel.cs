@@ -263,7 +263,7 @@ namespace ALTALIX.Views.Samples
             try
             {
                 //Check Connectivity
-                if (!Models.General.TestConnection(AppSettings.SQLConnectionString))
+                if (!General.TestConnection(AppSettings.SQLConnectionString))
                 {
                     throw new AlertException("Server could not be reached – Check Wi-Fi Connectivity, and Server Availability.");
                 }

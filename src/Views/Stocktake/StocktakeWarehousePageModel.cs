@@ -19,11 +19,11 @@ namespace ALTALIX.Views.Stocktake
     /// </summary>
     public class StocktakeWarehousePageModel : BasePageModel
     {
-        private Models.Warehouse m_wSelectedWarehouse;
+        private Warehouse m_wSelectedWarehouse;
 
         #region - properties
 
-        public ObservableCollection<Models.Warehouse> FilteredWarehouses
+        public ObservableCollection<Warehouse> FilteredWarehouses
         {
             get => m_lstFilteredWarehouses;
             set
@@ -33,7 +33,7 @@ namespace ALTALIX.Views.Stocktake
             }
         }
 
-        public Models.Warehouse SelectedWarehouse
+        public Warehouse SelectedWarehouse
         {
             get => m_wSelectedWarehouse;
             set
@@ -70,7 +70,7 @@ namespace ALTALIX.Views.Stocktake
             {
                 // A new collection is assigned rather than editing the old one, so the bound list
                 // gets one property change instead of one event per item.
-                FilteredWarehouses = new ObservableCollection<Models.Warehouse>(m_lstWarehouses.Where(w => w.WarehouseName.ToUpper().Contains(strSearch.ToUpper())).ToList());
+                FilteredWarehouses = new ObservableCollection<Warehouse>(m_lstWarehouses.Where(w => w.WarehouseName.ToUpper().Contains(strSearch.ToUpper())).ToList());
             }
             catch (Exception ex)
             {
@@ -131,8 +131,8 @@ namespace ALTALIX.Views.Stocktake
         #endregion
         #region - internal variables
 
-        private List<Models.Warehouse> m_lstWarehouses = new List<Models.Warehouse>();
-        private ObservableCollection<Models.Warehouse> m_lstFilteredWarehouses = new ObservableCollection<Models.Warehouse>();
+        private List<Warehouse> m_lstWarehouses = new List<Warehouse>();
+        private ObservableCollection<Warehouse> m_lstFilteredWarehouses = new ObservableCollection<Warehouse>();
         #endregion
         /// <summary>
         /// Default used when Init receives no data, so the screen falls back to the stocktake flow.
@@ -159,7 +159,7 @@ namespace ALTALIX.Views.Stocktake
                 m_lstWarehouses = await Warehouse.GetWarehouses(SQLiteDatabase);
 
                 // Starts with no filter, so every warehouse is shown until a search runs.
-                FilteredWarehouses = new ObservableCollection<Models.Warehouse>(m_lstWarehouses);
+                FilteredWarehouses = new ObservableCollection<Warehouse>(m_lstWarehouses);
             }
             catch (Exception ex)
             {

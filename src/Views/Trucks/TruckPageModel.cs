@@ -242,7 +242,7 @@ namespace ALTALIX.Views.Trucks
             {
                 if (initData != null)
                 {
-                    m_oSelectedOrder = (Models.Order)initData;
+                    m_oSelectedOrder = (Order)initData;
                 }
             }
             catch (Exception ex)
