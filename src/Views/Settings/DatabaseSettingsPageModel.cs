@@ -79,11 +79,11 @@ namespace ALTALIX.Views.Settings
                 builder["Initial Catalog"] = SQLDBName;
                 builder["User ID"] = SQLDBLogin;
                 builder["Password"] = SQLDBPassword;
-                var sqlConnection = builder.ConnectionString;
+                var strConnectionString = builder.ConnectionString;
 
-                AppSettings.SQLConnectionString = sqlConnection;
+                AppSettings.SQLConnectionString = strConnectionString;
 
-                if (General.TestConnection(sqlConnection, 5, false))
+                if (General.TestConnection(strConnectionString, 5, false))
                 {
                     await CoreMethods.DisplayAlert("Information", "Tested Successfully!", "OK");
                 }

@@ -74,7 +74,7 @@ namespace ALTALIX.Views.Settings
             }
             catch (Exception ex)
             {
-                await ManageExceptions(ex, $"An error has occured!");
+                await ManageExceptions(ex, "An error has occured!");
             }
             finally
             {
