@@ -161,14 +161,14 @@ namespace ALTALIX.Views.Orders {
 			return blnOrderComplete;
 		}
 
-		private Boolean m_blnViewbagsCommandCanExecute = true;
+		private Boolean m_blnViewBagsCommandCanExecute = true;
 		public Command ViewBagsCommand {
 			get;
 		}
 
 		private async void ViewBags() {
 			try {
-				m_blnViewbagsCommandCanExecute = false;
+				m_blnViewBagsCommandCanExecute = false;
 				ViewBagsCommand.ChangeCanExecute();
 
 				if (SelectedOrderDetail == null) throw new AlertException("Order detail not selected!");
@@ -176,7 +176,7 @@ namespace ALTALIX.Views.Orders {
 			} catch(Exception e) {
 				await ManageExceptions(e, "");
 			} finally {
-				m_blnViewbagsCommandCanExecute = true;
+				m_blnViewBagsCommandCanExecute = true;
 				ViewBagsCommand.ChangeCanExecute();
 			}
 		}
@@ -289,7 +289,7 @@ namespace ALTALIX.Views.Orders {
 
 		public OrderDetailPickingPageModel() {
 			// SearchCommand has no can-execute guard, so searches can overlap.
-			ViewBagsCommand = new Command(ViewBags, () => m_blnViewbagsCommandCanExecute);
+			ViewBagsCommand = new Command(ViewBags, () => m_blnViewBagsCommandCanExecute);
 			ClearCommand = new Command(Clear, () => m_blnClearCommandCanExecute);
 			SearchCommand = new Command<String>(SearchBag);
 			PickBagCommand = new Command(PickBag, () => m_blnPickBagCommandCanExecute);
